@@ -790,7 +790,7 @@ public class Focuser : System.Windows.Forms.Form
 		current = Screen.FromControl(F);
 		screens = Screen.AllScreens;
 		device = current.DeviceName;
-		device = device.Substring(0, 12);
+		device = device.Length > 12 ? device.Substring(0, 12) : device;
 		for (index = 0; index < screens.Length; index++)
 		{
 			if (screens[index].DeviceName.StartsWith(device))
