@@ -70,6 +70,7 @@ namespace mivoTro
 		public int Vdev { get; set; } = 6;
 		public double errorlimit { get; set; } = 10.0;
 		public double fiterrlimit { get; set; } = 0.1;
+		public double fitscut { get; set; } = 0.0001;
 		// 色
 		public int[] scopecolor { get; set; } = new int[] { 255, 0, 0 };
 		public int[] autocolor { get; set; } = new int[] { 0, 255, 0 };
