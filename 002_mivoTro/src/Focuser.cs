@@ -131,6 +131,9 @@ public class Focuser : System.Windows.Forms.Form
 			LC.load_massage(msgfile);
 		}
 		PCset = new PCsetting();
+		int key, productID;
+		Authorise.GetReg(out UserName, out key, out productID, PCset.current);
+		Authorized = Version.check_key(key, productID);
 		OEMid = get_configuration();
 		this.BackColor = Color.FromArgb(0, 0, 0);
 		this.ForeColor = Color.Silver;
@@ -664,7 +667,7 @@ public class Focuser : System.Windows.Forms.Form
 		}
 	}
 
-	private string get_Version()
+	internal string get_Version()
 	{
 		// The second comma-separated part of the full name is "Version=x.y.z.w".
 		return Assembly.GetExecutingAssembly().FullName.Split(new char[] { ',' })[1].Trim();
