@@ -80,7 +80,7 @@ namespace mivoTro
 		public double finder_dia_in { get; set; } = 0.1;
 		public double finder_dia_out { get; set; } = 0.8;
 		// ユーザー登録
-		public int Key { get; set; } = 0;
+		public int Key { get; set; } = -1;
 		public string Name { get; set; } = "";
 		public int ProductID { get; set; } = 0;
 	}

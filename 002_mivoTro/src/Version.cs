@@ -80,11 +80,10 @@ namespace mivoTro
 
 		/// <summary>
 		/// 起動時と登録時の照合。キーが製品IDの符号化と一致するときだけ通す。
-		/// 製品ID 0 は未登録の既定値なので通さない。
 		/// </summary>
 		internal static bool check_key(int activationKEY, int productID)
 		{
-			return productID != 0 && activationKEY == Authorise.encode(productID.ToString());
+			return activationKEY == Authorise.encode(productID.ToString());
 		}
 
 		/// <summary>

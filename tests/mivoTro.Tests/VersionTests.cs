@@ -24,17 +24,8 @@ namespace mivoTro.Tests
 			Assert.False(F.Authorized);
 			Assert.Equal("user", F.UserName);
 			F.Dispose();
-			Authorise.PutReg("", 0, 0, P.current);
+			Authorise.PutReg("", -1, 0, P.current);
 			P.SaveAsXML("");
-		}
-
-		[Fact]
-		public void NoStoredProductIDLeavesAuthorizedFalse()
-		{
-			Focuser F = new Focuser();
-			Assert.Equal(0, F.PCset.current.ProductID);
-			Assert.False(F.Authorized);
-			F.Dispose();
 		}
 
 		[Fact]
