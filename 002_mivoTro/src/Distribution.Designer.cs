@@ -11,7 +11,7 @@ namespace mivoTro
         private Bitmap Gbitmap;
         private Graphics G;
         private int[] mm = new int[4];
-        private int[] dd;
+        private int[] dd = new int[0];
         private bool full = true;
         private string title = "";
         private string pos = "";
@@ -21,8 +21,8 @@ namespace mivoTro
 
         public distribution(Focuser F)
         {
-            InitializeComponent();
             pForm = F;
+            InitializeComponent();
         }
 
         private void distribution_Load(object sender, EventArgs e)
