@@ -24,7 +24,6 @@ namespace mivoTro
 		internal Hashtable images = new Hashtable();
 		internal Hashtable samples = new Hashtable();
 		private int hw,hh;
-		private Point[] Mscopes;
 		private sampleScope[] scopes = null;
 		private int[] optimallevel;
 		private double[] fiterr;
@@ -135,7 +134,6 @@ namespace mivoTro
 			}
 			this.Hdev = Hdev;
 			this.Vdev = Vdev;
-			Mscopes = new Point[Hdev * Vdev];
 			scopes = null;
 			if(originalpicture.Image != null){
 				originalpicture.Image.Dispose();
@@ -154,7 +152,7 @@ namespace mivoTro
 			}
 			// hw and hh must be set before this call, because make_samples uses them to reject
 			// centres near the edges.
-			make_samples(pForm.PCset.current.senselevel);
+			scopes = make_samples(pForm.mainbitmap,Hdev,Vdev,hw,hh,pForm.PCset.current.senselevel,pForm.PCset.current,null,out optimallevel,out fiterr);
 			if(BW != null){
 				BW.Dispose();
 			}
@@ -175,13 +173,38 @@ namespace mivoTro
 			// "image-scope", and the fitting loop relies on both.
 			images.Add(si.no.ToString(),si);
 			this.sampleImage = (Bitmap)pForm.originalpicture.BackgroundImage;
+			int[][] sizes = measure_scopes(sampleImage,BW,scopes,hw,hh,pForm.PCset.current);
+			for(int n=0;n < scopes.Length;n ++){
+				samples.Add(si.no.ToString() + "-" + n.ToString(),sizes[n]);
+			}
+			// Fitting starts only from the third image, because a quadratic needs at least three
+			// points.
+			if(images.Count <= 2){
+				return;
+			}
+			fit_scopes(images.Count,scopes,optimallevel,fiterr,(p,index) => {
+				sample_data d = new sample_data();
+				d.position = ((sampleImage)images[p.ToString()]).position;
+				d.measuresize = (int[])samples[p.ToString() + "-" + index.ToString()];
+				return d;
+			});
+			DrawScope(true);
+		}
+
+		/// <summary>
+		/// Measures every scope's box in sampleImage (moved onto its brightness centre first when
+		/// usecentering is set); BW is a work bitmap of the box size. Shared with Finder.
+		/// </summary>
+		internal static int[][] measure_scopes(Bitmap sampleImage,Bitmap BW,sampleScope[] scopes,int hw,int hh,PCsettings setting){
+			int[][] sizes = new int[scopes.Length][];
+			int[] stat;
 			Graphics g = Graphics.FromImage(BW);
 			Rectangle dest = new Rectangle(0,0,2 * hw,2 * hh);
 			for(int n=0;n < scopes.Length;n ++){
 				Rectangle source = new Rectangle(scopes[n].center.X - hw,scopes[n].center.Y - hh,2 * hw,2 * hh);
-				if(pForm.PCset.current.usecentering){
+				if(setting.usecentering){
 					g.DrawImage(sampleImage,dest,source,GraphicsUnit.Pixel);
-					Point point = get_center(BW,pForm.PCset.current.senselevel);
+					Point point = get_center(BW,setting.senselevel,setting,setting.usebrightest,setting.sensitization);
 					// The box is moved by the centroid's offset from the BW centre. When no star
 					// is found, the box keeps its grid position.
 					if(point.X >= 0){
@@ -189,17 +212,22 @@ namespace mivoTro
 						source.Y += point.Y - hh;
 					}
 				}
-				int[] a = get_focussize(source);
-				samples.Add(si.no.ToString() + "-" + n.ToString(),a);
+				int[] a = get_focussize(sampleImage,source,setting,out stat);
+				sizes[n] = a;
 			}
 			g.Dispose();
-			// Fitting starts only from the third image, because a quadratic needs at least three
-			// points.
-			if(images.Count <= 2){
-				return;
-			}
+			return sizes;
+		}
+
+		/// <summary>
+		/// Fits each scope and level over the first count images (sample(p, index) gives image p's
+		/// position and areas for scope index) and sets focus, optimallevel and fiterr. Shared with
+		/// Finder.
+		/// </summary>
+		internal static void fit_scopes(int count,sampleScope[] scopes,int[] optimallevel,double[] fiterr,Func<int,int,sample_data> sample){
+			sample_data si;
 			//
-			double[,] data = new double[this.images.Count,2];
+			double[,] data = new double[count,2];
 			double sarea,iarea,xx,xy,x,y,err;
 			for(int index=0;index < scopes.Length;index ++){
 				sarea = double.MaxValue;
@@ -209,9 +237,9 @@ namespace mivoTro
 					// keep, so keep that in mind when editing the comparisons below.
 					double minpos = double.MinValue, maxpos = double.MaxValue;
 					int minarea = int.MinValue, maxarea = int.MaxValue;
-					for(int p=0;p<images.Count;p++){
-						si = (sampleImage)images[p.ToString()];
-						int[] a = (int[])samples[p.ToString() + "-" + index.ToString()];
+					for(int p=0;p<count;p++){
+						si = sample(p,index);
+						int[] a = si.measuresize;
 						data[p,0] = si.position;
 						data[p,1] = a[level];
 						if(minpos < si.position){
@@ -240,15 +268,15 @@ namespace mivoTro
 								// xy = -40 put the best focus at position 10.
 								scopes[index].focus[level] = - xy / (2 * xx);
 								err = 0;
-								for(int i=0;i<images.Count;i++){
+								for(int i=0;i<count;i++){
 									x = data[i,0];
 									y = xx * x * x + xy * x + iarea;
 									double diff = data[i,1] - y;
 									err += diff * diff;
 								}
 								double ofst = 0;//looseness
-								if(xx > 0 && maxpos - ofst <= scopes[index].focus[level] && scopes[index].focus[level] <= minarea + ofst){
-									err = Math.Sqrt(err) / (images.Count * ((maxarea != minarea)?minarea - maxarea:1));
+								if(xx > 0 && maxpos - ofst <= scopes[index].focus[level] && scopes[index].focus[level] <= minpos + ofst){
+									err = Math.Sqrt(err) / (count * ((maxarea != minarea)?minarea - maxarea:1));
 								}else{
 									err = double.MaxValue;
 								}
@@ -265,11 +293,14 @@ namespace mivoTro
 				}
 			}
 			data = null;
-			DrawScope(true);
 		}
 
-		private int[] get_focussize(Rectangle area){
-			int[] stat = new int[9];
+		/// <summary>
+		/// Counts the pixels of area at or above each of the nine slice levels (at or below in
+		/// darkpoint mode); stat receives the levels. Shared with Trial and Finder.
+		/// </summary>
+		internal static int[] get_focussize(Bitmap sampleImage,Rectangle area,PCsettings setting,out int[] stat){
+			stat = new int[9];
 			int[] sta = new int[9];
 			if(area.X < 0){
 				area.X = 0;
@@ -293,7 +324,7 @@ namespace mivoTro
 				int min = Int32.MaxValue;
 				int[] lum = new int[bmpData.Height * bmpData.Width];
 				// When slicelevel is above 100 the scan is skipped, and all nine counts stay zero.
-				if(pForm.PCset.current.slicelevel <= 100){
+				if(setting.slicelevel <= 100){
 					unsafe
 					{
 						byte* pnt = (byte*)(void*)bmpData.Scan0;
@@ -321,7 +352,7 @@ namespace mivoTro
 							}
 						}
 					}
-					if(pForm.PCset.current.darkpoint){
+					if(setting.darkpoint){
 						for(int i=0;i<9;i++){
 							// In darkpoint mode the thresholds run downward: i = 0 sits at 90% of
 							// the range and i = 8 at 10%. With min 30 and max 730, level 0 counts
@@ -357,9 +388,16 @@ namespace mivoTro
 			return sta;
 		}
 		
-		private int make_samples(int senselevel){
-			int BWidth = pForm.mainbitmap.Width / Hdev;
-			int BHeight = pForm.mainbitmap.Height / Vdev;
+		/// <summary>
+		/// Finds one brightness centroid per grid cell of mainbitmap and keeps those whose 2hw×2hh
+		/// box fits in the image, that inside accepts (all when null) and that are not within hw of
+		/// an earlier one. Shared with Finder.
+		/// </summary>
+		internal static sampleScope[] make_samples(Bitmap mainbitmap,int Hdev,int Vdev,int hw,int hh,int senselevel,PCsettings setting,Predicate<Point> inside,out int[] optimallevel,out double[] fiterr){
+			Point[] Mscopes = new Point[Hdev * Vdev];
+			sampleScope[] scopes;
+			int BWidth = mainbitmap.Width / Hdev;
+			int BHeight = mainbitmap.Height / Vdev;
 
 			Size size = new Size(BWidth,BHeight);
 			Rectangle dest = new Rectangle(new Point(0,0),size);
@@ -368,8 +406,8 @@ namespace mivoTro
 			for(int i = 0;i < Hdev; i ++){
 				for(int j = 0;j < Vdev; j ++){
 					Rectangle source = new Rectangle(new Point(BWidth * i, BHeight * j),size);
-					g.DrawImage(pForm.mainbitmap,dest,source,GraphicsUnit.Pixel);
-					Point point = get_center(pBM,senselevel);
+					g.DrawImage(mainbitmap,dest,source,GraphicsUnit.Pixel);
+					Point point = get_center(pBM,senselevel,setting,setting.usebrightest,setting.sensitization);
 					if(point.X >= 0){
 						point.X += BWidth * i;
 						point.Y += BHeight * j;
@@ -390,7 +428,7 @@ namespace mivoTro
 						Mscopes[i] = new Point(-1,-1);
 						continue;
 					}
-					if(pForm.mainbitmap.Width - Mscopes[i].X < hw){
+					if(mainbitmap.Width - Mscopes[i].X < hw){
 						Mscopes[i] = new Point(-1,-1);
 						continue;
 					}
@@ -398,7 +436,11 @@ namespace mivoTro
 						Mscopes[i] = new Point(-1,-1);
 						continue;
 					}
-					if(pForm.mainbitmap.Height - Mscopes[i].Y < hh){
+					if(mainbitmap.Height - Mscopes[i].Y < hh){
+						Mscopes[i] = new Point(-1,-1);
+						continue;
+					}
+					if(inside != null && !inside(Mscopes[i])){
 						Mscopes[i] = new Point(-1,-1);
 						continue;
 					}
@@ -424,7 +466,7 @@ namespace mivoTro
 			fiterr = new double[n];
 			// Each fiterr entry starts above the limit and each optimallevel at -1, so regions
 			// that are never fitted stay out of the statistics.
-			double maxerr = pForm.PCset.current.fiterrlimit + 1;
+			double maxerr = setting.fiterrlimit + 1;
 			for(int i=0;i < n;i ++){
 				optimallevel[i] = -1;
 				fiterr[i] = maxerr;
@@ -435,10 +477,14 @@ namespace mivoTro
 					scopes[n ++] = new sampleScope(i,Mscopes[i]);
 				}
 			}
-			return scopes.Length;
+			return scopes;
 		}
 		
-		private Point get_center(Bitmap Tbitmap,int senselevel){
+		/// <summary>
+		/// Brightness centroid of Tbitmap in its own coordinates, (-1,-1) when no pixel stands out.
+		/// Shared with Trial and Finder.
+		/// </summary>
+		internal static Point get_center(Bitmap Tbitmap,int senselevel,PCsettings setting,bool usebrightest,double sensitization){
 			System.Drawing.Imaging.BitmapData bmpData = null;
 			if(Tbitmap != null){
 				bmpData = Tbitmap.LockBits(new Rectangle(0, 0, Tbitmap.Width, Tbitmap.Height),
@@ -488,7 +534,7 @@ namespace mivoTro
 					MessageBox.Show(e.ToString());
 				}
 			}
-			if(pForm.PCset.current.darkpoint){
+			if(setting.darkpoint){
 				// senselevel is per channel, so it is multiplied by 3 to compare with
 				// three-channel sums. A region without enough contrast returns (-1,-1).
 				if(brightpoint > senselevel * 3){
@@ -498,17 +544,17 @@ namespace mivoTro
 				}
 				// border is a fraction of the range above the minimum. For example, range 0..600
 				// with darklevel 0.2 gives 120.
-				border = (darkpoint - brightpoint) * pForm.PCset.current.darklevel + brightpoint;
+				border = (darkpoint - brightpoint) * setting.darklevel + brightpoint;
 			}else{
 				if(darkpoint < senselevel * 3){
 					Tbitmap.UnlockBits(bmpData);
 					bmpData = null;
 					return new Point(-1,-1);
 				}
-				border = (darkpoint - brightpoint) * pForm.PCset.current.brightlevel + brightpoint;
+				border = (darkpoint - brightpoint) * setting.brightlevel + brightpoint;
 			}
 			int sum2;
-			if(pForm.PCset.current.usebrightest){
+			if(usebrightest){
 				darkpoint = Int32.MinValue;
 				brightpoint = Int32.MaxValue;
 				for(int y = 0; y < Height; y++)
@@ -537,14 +583,14 @@ namespace mivoTro
 			}
 			sum1 = 0;
 			Point basepnt;
-			if(pForm.PCset.current.darkpoint){
+			if(setting.darkpoint){
 				basepnt = darkest;
 			}else{
 				basepnt = brightest;
 			}
 			// radius is a percentage of the region width. With width 100 and radius 10, grad is 10
 			// and the Gaussian uses sps = 100.
-			double grad = (double)Width * pForm.PCset.current.radius / 100;
+			double grad = (double)Width * setting.radius / 100;
 			double sps = grad * grad;
 			for(int y = 0; y < Height; y++)
 			{
@@ -552,18 +598,18 @@ namespace mivoTro
 				{
 					double fchk = 0;
 					sum2 = lum[Width * y + x];
-					if(pForm.PCset.current.darkpoint){
+					if(setting.darkpoint){
 						if(sum2 < border){
 							// Luminance is inverted so that darker pixels weigh more in dark mode.
-							fchk = (double)(255 * 3 - sum2) * (double)pForm.PCset.current.sensitization;
+							fchk = (double)(255 * 3 - sum2) * (double)sensitization;
 						}
 					}else{
 						if(sum2 > border){
-							fchk = (double)sum2 * (double)pForm.PCset.current.sensitization;
+							fchk = (double)sum2 * (double)sensitization;
 						}
 					}
 					if(fchk > 0){
-						if(pForm.PCset.current.usebrightest){
+						if(usebrightest){
 							fchk *= Dai1math.Gaussian(basepnt,new Point(x,y),sps);
 						}
 						sum1 += fchk;

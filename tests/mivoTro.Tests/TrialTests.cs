@@ -1,0 +1,107 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace mivoTro.Tests
+{
+	public class TrialTests
+	{
+		[Fact]
+		public void SharperStarGivesSmallerArea()
+		{
+			PCsettings s = new PCsettings();
+			Rectangle rect = new Rectangle(20, 20, 60, 60);
+			Trial sharp = new Trial(Shots.Frame(100, 100, new[] { new Point(50, 50) }, 1.5), rect, new Size(40, 40), "", s, true);
+			Trial soft = new Trial(Shots.Frame(100, 100, new[] { new Point(50, 50) }, 4.0), rect, new Size(40, 40), "", s, true);
+			Assert.True(sharp.Tfsize[s.slicelevel] < soft.Tfsize[s.slicelevel]);
+		}
+
+		[Fact]
+		public void CentreFindsOffCentreStar()
+		{
+			PCsettings s = new PCsettings();
+			Trial t = new Trial(Shots.Frame(200, 200, new[] { new Point(121, 86) }, 2.5), new Rectangle(60, 60, 80, 80), new Size(40, 40), "", s, false);
+			Point c = t.get_center(s.usebrightest, s.sensitization);
+			Assert.InRange(c.X, 120, 121);
+			Assert.InRange(c.Y, 85, 86);
+			t.Dispose();
+		}
+
+		[Fact]
+		public void CaptureGivesGraphFocusNearSharpestShot()
+		{
+			Focuser F = Shots.Capture(false, new[] { new Point(320, 240) }, 11.4);
+			Assert.Equal(5, F.samples.Count);
+			Assert.InRange(F.Graph.focusHere, 11.1, 11.7);
+			F.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// Frames with Gaussian stars; a shot's star width grows away from the best position.
+	/// </summary>
+	internal static class Shots
+	{
+		internal static Bitmap Frame(int width, int height, Point[] stars, double sigma)
+		{
+			Bitmap b = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+			using (Graphics g = Graphics.FromImage(b)) g.Clear(Color.Black);
+			foreach (Point s in stars)
+				for (int y = s.Y - 15; y <= s.Y + 15; y++)
+					for (int x = s.X - 15; x <= s.X + 15; x++)
+					{
+						int v = (int)(255 * Math.Exp(-((x - s.X) * (x - s.X) + (y - s.Y) * (y - s.Y)) / (2 * sigma * sigma)));
+						b.SetPixel(x, y, Color.FromArgb(v, v, v));
+					}
+			return b;
+		}
+
+		/// <summary>
+		/// Loads a reference shot through the folder watcher, starts capture and adds five shots at
+		/// positions 10 .. 14 (sharpest at best) with their positions in the position index.
+		/// </summary>
+		internal static Focuser Capture(bool autofocus, Point[] stars, double best)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "shots" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			Focuser F = new Focuser();
+			F.PCset.current.autofocus = autofocus;
+			F.Show();
+			F.PCset.current.target_folder = dir;
+			Thread watcher = new Thread(F.image_wait_worker);
+			watcher.Start();
+			Thread.Sleep(300);
+			Shot(dir, 0, stars, best, best);
+			watcher.Join();
+			Pump(() => F.mainbitmap != null);
+			F.capturestart(F, EventArgs.Empty);
+			for (int ix = 1; ix <= 5; ix++)
+				Shot(dir, ix, stars, 9 + ix, best);
+			Pump(() => F.samples.Count == 5);
+			return F;
+		}
+
+		private static void Shot(string dir, int ix, Point[] stars, double position, double best)
+		{
+			string file = Path.Combine(dir, "shot" + ix + ".png");
+			double d = position - best;
+			using (Bitmap b = Frame(640, 480, stars, Math.Sqrt(2 + 3 * d * d)))
+				b.Save(file, ImageFormat.Png);
+			PositionIndex.write(file, position.ToString("##0.000"), Dai1math.xml_path());
+		}
+
+		private static void Pump(Func<bool> done)
+		{
+			int limit = Environment.TickCount + 60000;
+			while (!done() && Environment.TickCount < limit)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+		}
+	}
+}
