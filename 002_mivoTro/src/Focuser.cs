@@ -2061,7 +2061,7 @@ public class Focuser : System.Windows.Forms.Form
 			scopecolor = get_defcolor();
 			// The overlay is filled with the background colour and then made transparent. Marks
 			// drawn in that same colour therefore vanish.
-			overlay = new Bitmap(originalpicture.Width, originalpicture.Height, PixelFormat.Format24bppRgb);
+			overlay = new Bitmap(originalpicture.Width, originalpicture.Height, PixelFormat.Format32bppArgb);
 			g = Graphics.FromImage(overlay);
 			g.Clear(background);
 			pen = new Pen(autocolor, 1f);
