@@ -1609,8 +1609,9 @@ namespace mivoTro
 		private void Controller_VisibleChanged(object sender, System.EventArgs e)
 		{
 			// Reconnects to the last confirmed driver when the window is shown again after losing
-			// the device.
+			// the device, and restarts the display refresh a user close stopped.
 			if (!getdevice) this.get_controlor(oldD);
+			if (Visible) LCDwatchdog.Start();
 		}
 
 		private void Controller_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
@@ -1696,7 +1697,7 @@ namespace mivoTro
 						// A failed probe leaves it as ELSE.
 						System.Collections.ArrayList sa= ASCOMdevice.SupportedActions;
 						if (sa.Contains("Origin"))   myDevice = device.mivoTro;
-						else if (sa.Contains("getHome "))  myDevice = device.SCOPE11;
+						else if (sa.Contains("getHome"))  myDevice = device.SCOPE11;
 						else myDevice = device.ELSE;
 					}
 					catch {/* ignore */}
@@ -1794,6 +1795,7 @@ namespace mivoTro
 							MessageBox.Show(pForm.LC.get_massage("サンプル・ステップの調整に失敗しました。" ) );
 							throw e;
 						}
+						firstdelay.Start();
 					}
 				} else 
 				{
