@@ -43,7 +43,7 @@ namespace mivoTro
 		public int backstep { get; set; } = 0;
 		public double minimum_step { get; set; } = 1.0;
 		public double step_size { get; set; } = 10.0;
-		public double scanwidth { get; set; } = 100.0;
+		public double scanwidth { get; set; } = 0.5;
 		public double updownstep { get; set; } = 10.0;
 		public int[] preset { get; set; } = new int[4];
 		public string[] comments { get; set; } = new string[] { "", "", "", "" };

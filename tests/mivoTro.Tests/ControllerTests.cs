@@ -30,7 +30,6 @@ namespace mivoTro.Tests
 			Focuser F = new Focuser();
 			F.PCset.current.focuser = driver;
 			F.PCset.current.preset[0] = preset0;
-			F.PCset.current.scanwidth = 0.5;
 			F.Show();
 			F.Control_Form_Open();
 			Assert.True(F.ctrl.getdevice);
