@@ -9,7 +9,7 @@ namespace mivoTro
 	/// </summary>
 	public class Horizontal : System.Windows.Forms.Form
 	{
-		private System.Windows.Forms.PictureBox Hgraph;
+		protected System.Windows.Forms.PictureBox Hgraph;
 
 		// internal property
 		internal byte[,] HP;
@@ -101,18 +101,30 @@ namespace mivoTro
 		internal void HorizontalPixel(byte[,] HP)
 		{
 			this.HP = HP;
+			draw(HP, false);
+		}
+
+		/// <summary>
+		/// Draws the three channel profiles of P across the graph; turned, they run down its height
+		/// (drawn on the transposed size through a transposing transform).
+		/// </summary>
+		protected void draw(byte[,] HP, bool turned)
+		{
 			Graphics g = null;
 			Pen pen = null;
+			int width = turned ? Hgraph.Height : Hgraph.Width;
+			int height = turned ? Hgraph.Width : Hgraph.Height;
 
 			lB=new Bitmap(Hgraph.Width,Hgraph.Height,System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 			g=Graphics.FromImage(lB);
 			g.Clear(Hgraph.BackColor);//原点ではなくpictureboxのサイズを代入
+			if (turned) g.Transform = new System.Drawing.Drawing2D.Matrix(0, 1, 1, 0, 0, 0);
 			// Maps the sample index to x. For example, a 200 px box with 400 samples gives 0.5 px
 			// per sample.
-			double ratioH= (double)Hgraph.Width/(double)(HP.Length/3);
+			double ratioH= (double)width/(double)(HP.Length/3);
 			// Maps 0–255 to the height. At 64 px, a value of 255 draws at y = 63 − 63 = 0, the top
 			// row.
-			double ratioV= (double)Hgraph.Height/256;
+			double ratioV= (double)height/256;
 
 			for(int i=0;i<3;i++){
 				switch (i){
@@ -127,10 +139,10 @@ namespace mivoTro
 						break;
 				}
 				// Starts at the first sample so the first segment has zero length.
-				Point previous=new Point((int)(ratioH*0),Hgraph.Height-1-(int)(HP[0,i]*ratioV));
+				Point previous=new Point((int)(ratioH*0),height-1-(int)(HP[0,i]*ratioV));
 
 				for (int j=0;j<HP.Length/3;j++){
-					Point current =new Point((int)(ratioH*j),Hgraph.Height-1-(int)(HP[j,i]*ratioV));
+					Point current =new Point((int)(ratioH*j),height-1-(int)(HP[j,i]*ratioV));
 
 					g.DrawLine(pen,previous,current);
 					previous=current;
