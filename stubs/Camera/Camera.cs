@@ -28,8 +28,9 @@ namespace mivoTro
 		// step away from it.
 		private const double sharp_sigma = 1.5;
 		private const double blur_per_step = 0.1;
-		// x, y and peak brightness above the sky of each star.
-		private static readonly int[,] stars = { { 160, 120, 230 }, { 470, 150, 180 }, { 300, 320, 140 }, { 520, 400, 200 } };
+		// x, y and peak brightness above the sky of each star; the last at the centre, where the scope
+		// starts on a new reference frame.
+		private static readonly int[,] stars = { { 160, 120, 230 }, { 470, 150, 180 }, { 300, 320, 140 }, { 520, 400, 200 }, { 320, 240, 200 } };
 		internal settings setting;
 		private ASCOM.DriverAccess.Focuser focuser;
 		private Thread rel_thrd;

@@ -16,13 +16,8 @@ namespace mivoTro.Tests
 			ASCOM.DriverAccess.Focuser F = new ASCOM.DriverAccess.Focuser("ASCOM.Simulator.Focuser");
 			F.Connected = true;
 			for (int i = 0; i < 100 && F.IsMoving; i++) Thread.Sleep(100);
-			// The camera's settings, sharpest where the focuser stands now, in its XML file.
-			string xml = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\b-SGR\addinXMLs";
-			Directory.CreateDirectory(xml);
-			using (FileStream fs = new FileStream(xml + @"\Camera.xml", FileMode.Create))
-			{
-				new XmlSerializer(typeof(Camera.settings)).Serialize(fs, new Camera.settings { Folder = folder, Sharpest = F.Position });
-			}
+			// The camera's settings, sharpest where the focuser stands now.
+			Settings(new Camera.settings { Folder = folder, Sharpest = F.Position });
 			actualrelease REL = new actualrelease("b-SGR", true);
 			REL.path = typeof(Camera).Assembly.Location;
 			REL.connect = true;
@@ -34,6 +29,19 @@ namespace mivoTro.Tests
 			F.Dispose();
 			Directory.Delete(folder, true);
 			Assert.True(blurred > 10 * sharp, sharp + " -> " + blurred);
+		}
+
+		/// <summary>
+		/// Writes the camera's settings into its XML file, where the add-in reads them.
+		/// </summary>
+		internal static void Settings(Camera.settings settings)
+		{
+			string xml = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\b-SGR\addinXMLs";
+			Directory.CreateDirectory(xml);
+			using (FileStream fs = new FileStream(xml + @"\Camera.xml", FileMode.Create))
+			{
+				new XmlSerializer(typeof(Camera.settings)).Serialize(fs, settings);
+			}
 		}
 
 		// Releases for one second and returns the frame that appears, the last in name order.

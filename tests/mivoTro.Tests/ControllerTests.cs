@@ -11,7 +11,7 @@ namespace mivoTro.Tests
 	public class ControllerTests
 	{
 		// Pumps the message loop (the LCD watchdog and firstdelay run on it) until the condition holds.
-		private static bool WaitFor(Func<bool> condition, int ms)
+		internal static bool WaitFor(Func<bool> condition, int ms)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(ms);
 			while (!condition())
@@ -24,12 +24,13 @@ namespace mivoTro.Tests
 		}
 
 		// The main window with the electric focuser window opened as the menu opens it, connected
-		// to the stand-in driver, and settled at preset 0.
-		private static Focuser Open(string driver, int preset0)
+		// to the stand-in driver, and settled at preset 0; set changes other settings before.
+		internal static Focuser Open(string driver, int preset0, Action<PCsettings> set = null)
 		{
 			Focuser F = new Focuser();
 			F.PCset.current.focuser = driver;
 			F.PCset.current.preset[0] = preset0;
+			if (set != null) set(F.PCset.current);
 			F.Show();
 			F.Control_Form_Open();
 			Assert.True(F.ctrl.getdevice);
@@ -37,7 +38,7 @@ namespace mivoTro.Tests
 			return F;
 		}
 
-		private static void Close(Focuser F)
+		internal static void Close(Focuser F)
 		{
 			F.ctrl.Dispose();
 			F.Dispose();

@@ -32,12 +32,7 @@ namespace mivoTro.Tests
 		[Fact]
 		public void SettingScreenListsTheAddinsAndSetsTheChosenOne()
 		{
-			// Dai1math.addin_path() is the addins folder beside Application.StartupPath, which under
-			// the test host is the host's own folder; the add-in built by the solution goes there.
-			string addins = Path.Combine(Application.StartupPath, "addins");
-			bool made = !Directory.Exists(addins);
-			Directory.CreateDirectory(addins);
-			File.Copy("../../../../build/addins/forMaximDL.dll", Path.Combine(addins, "forMaximDL.dll"), true);
+			string made = Addin("forMaximDL.dll");
 			Focuser F = new Focuser();
 			try
 			{
@@ -53,8 +48,22 @@ namespace mivoTro.Tests
 			finally
 			{
 				F.Dispose();
-				if (made) Directory.Delete(addins, true);
+				if (made != null) Directory.Delete(made, true);
 			}
+		}
+
+		/// <summary>
+		/// Dai1math.addin_path() is the addins folder beside Application.StartupPath, which under
+		/// the test host is the host's own folder; the add-in built by the solution goes there.
+		/// Returns that folder when this call made it (to delete afterwards), else null.
+		/// </summary>
+		internal static string Addin(string dll)
+		{
+			string addins = Path.Combine(Application.StartupPath, "addins");
+			bool made = !Directory.Exists(addins);
+			Directory.CreateDirectory(addins);
+			File.Copy("../../../../build/addins/" + dll, Path.Combine(addins, dll), true);
+			return made ? addins : null;
 		}
 	}
 }
