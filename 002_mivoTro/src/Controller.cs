@@ -2935,12 +2935,13 @@ namespace mivoTro
 		}
 
 		/// <summary>
-		/// Ready means homed and stopped, within one step of preset 0.
+		/// Ready means homed and stopped, within one step of preset 0, with firstdelay's move to
+		/// preset 0 no longer pending.
 		/// </summary>
 		internal bool Ready()
 		{
 			bool ready = (Math.Abs(get_preset(0) - setval.current_position)<=1 );
-			return (!setval.moving && setval.is_org && ready);
+			return (!setval.moving && setval.is_org && ready && !firstdelay.Enabled);
 		}
 
 		/// <summary>
