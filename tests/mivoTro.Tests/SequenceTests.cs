@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml.Serialization;
 using Xunit;
 
 namespace mivoTro.Tests
@@ -13,7 +14,7 @@ namespace mivoTro.Tests
 			string folder = Path.Combine(Path.GetTempPath(), "mivoTro_sequence_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			string made = SettingsTests.Addin("Camera.dll");
-			CameraTests.Settings(new Camera.settings { Folder = folder, Sharpest = 2010, FocuserID = driver });
+			Settings(new Camera.settings { Folder = folder, Sharpest = 2010, FocuserID = driver });
 			// Five samples 10 steps (0.05 mm) apart around preset 0, then to the graph's estimate.
 			Focuser F = ControllerTests.Open(driver, 2000, s =>
 			{
@@ -39,6 +40,19 @@ namespace mivoTro.Tests
 				ControllerTests.Close(F);
 				if (made != null) Directory.Delete(made, true);
 				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>
+		/// Writes the camera's settings into its XML file, where the add-in reads them.
+		/// </summary>
+		private static void Settings(Camera.settings settings)
+		{
+			string xml = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\b-SGR\addinXMLs";
+			Directory.CreateDirectory(xml);
+			using (FileStream fs = new FileStream(xml + @"\Camera.xml", FileMode.Create))
+			{
+				new XmlSerializer(typeof(Camera.settings)).Serialize(fs, settings);
 			}
 		}
 	}
