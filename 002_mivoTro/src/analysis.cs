@@ -738,7 +738,7 @@ namespace mivoTro
 				if(level < 0){
 					level = pForm.PCset.current.slicelevel;
 				}
-				if(fiterr.Length > level && fiterr[level] < pForm.PCset.current.fiterrlimit){
+				if(fiterr.Length > i && fiterr[i] < pForm.PCset.current.fiterrlimit){
 					// μ equal to MinValue means no region passed the limit, so no deviation is
 					// drawn.
 					double dif = (μ == double.MinValue) ? 0 : scopes[i].focus[level] - μ;
@@ -801,7 +801,7 @@ namespace mivoTro
 			int cnt = 0;
 			for(int i=0;i<scopes.Length;i++){
 				int level = pForm.PCset.current.autolevel ? optimallevel[i] : pForm.PCset.current.slicelevel;
-				if(level >= 0 && fiterr.Length > level && fiterr[level] < pForm.PCset.current.fiterrlimit){
+				if(level >= 0 && fiterr.Length > i && fiterr[i] < pForm.PCset.current.fiterrlimit){
 					sum += scopes[i].focus[level];
 					cnt ++;
 				}
@@ -816,7 +816,7 @@ namespace mivoTro
 			cnt = 0;
 			for(int i=0;i<scopes.Length;i++){
 				int level = pForm.PCset.current.autolevel ? optimallevel[i] : pForm.PCset.current.slicelevel;
-				if(level >= 0 && fiterr.Length > level && fiterr[level] < pForm.PCset.current.fiterrlimit){
+				if(level >= 0 && fiterr.Length > i && fiterr[i] < pForm.PCset.current.fiterrlimit){
 					sum += Math.Pow(μ - scopes[i].focus[level],2);
 					cnt ++;
 				}

@@ -62,15 +62,21 @@ namespace mivoTro.Tests
 
 		/// <summary>
 		/// Loads a reference shot through the folder watcher, starts capture and adds five shots at
-		/// positions 10 .. 14 (sharpest at best) with their positions in the position index.
+		/// positions 10 .. 14 (sharpest at best) with their positions in the position index; with
+		/// analysis set, the focus analysis window is opened first (the test authorises itself).
 		/// </summary>
-		internal static Focuser Capture(bool autofocus, Point[] stars, double best)
+		internal static Focuser Capture(bool autofocus, Point[] stars, double best, bool analysis = false)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "shots" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			Focuser F = new Focuser();
 			F.PCset.current.autofocus = autofocus;
 			F.Show();
+			if (analysis)
+			{
+				F.Authorized = true;
+				F.setting_menu_control5_Click(F, EventArgs.Empty);
+			}
 			F.PCset.current.target_folder = dir;
 			Thread watcher = new Thread(F.image_wait_worker);
 			watcher.Start();
