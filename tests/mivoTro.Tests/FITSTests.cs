@@ -1,7 +1,9 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
 using Xunit;
 
 namespace mivoTro.Tests
@@ -13,24 +15,46 @@ namespace mivoTro.Tests
 			return (int[])typeof(Focuser).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
 		}
 
-		[Fact]
-		public void SixteenBitFitsWithBzeroLoadsThroughGetImage()
+		/// <summary>
+		/// A 16-bit FITS file with BZERO 32768; value(i) is the i-th stored pixel (stored as value - 32768).
+		/// </summary>
+		internal static void Write(string file, int width, int height, Func<int, int> value)
 		{
-			// 4 x 3 pixels holding 1000..1011 as raw - 32768; the first stored row is the bottom one.
-			string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".fits");
 			StringBuilder h = new StringBuilder();
 			foreach (string c in new[] { "SIMPLE  =                    T", "BITPIX  =                   16", "NAXIS   =                    2",
-				"NAXIS1  =                    4", "NAXIS2  =                    3", "BZERO   =                32768", "END" })
+				"NAXIS1  = " + width.ToString().PadLeft(20), "NAXIS2  = " + height.ToString().PadLeft(20), "BZERO   =                32768", "END" })
 				h.Append(c.PadRight(80));
-			byte[] data = new byte[2880 * 2];
+			byte[] data = new byte[2880 + (width * height * 2 + 2879) / 2880 * 2880];
 			Encoding.ASCII.GetBytes(h.ToString().PadRight(2880)).CopyTo(data, 0);
-			for (int i = 0; i < 12; i++)
+			for (int i = 0; i < width * height; i++)
 			{
-				short raw = (short)(1000 + i - 32768);
+				short raw = (short)(value(i) - 32768);
 				data[2880 + i * 2] = (byte)(raw >> 8);
 				data[2880 + i * 2 + 1] = (byte)raw;
 			}
 			File.WriteAllBytes(file, data);
+		}
+
+		[Fact]
+		public void ClickOnFitsThumbnailShowsItsHistogram()
+		{
+			Focuser F = Shots.Capture(false, new[] { new Point(320, 240) }, 11.4, true);
+			Trial T = null;
+			foreach (Trial t in F.samples.Values) if (t.Tposition == 12.0) T = t;
+			typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(T.Tpbox, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+			Assert.True(F.dist.Visible);
+			Assert.Equal(" Position:12.000 whole data", F.dist.Text);
+			Assert.NotNull(((PictureBox)typeof(distribution).GetField("graphbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.dist)).Image);
+			F.Dispose();
+		}
+
+		[Fact]
+		public void SixteenBitFitsWithBzeroLoadsThroughGetImage()
+		{
+			// 4 x 3 pixels holding 1000..1011; the first stored row is the bottom one.
+			string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".fits");
+			Write(file, 4, 3, i => 1000 + i);
 
 			Focuser F = new Focuser();
 			F.Authorized = true;

@@ -62,35 +62,40 @@ namespace mivoTro.Tests
 
 		/// <summary>
 		/// Loads a reference shot through the folder watcher, starts capture and adds five shots at
-		/// positions 10 .. 14 (sharpest at best) with their positions in the position index.
+		/// positions 10 .. 14 (sharpest at best) with their positions in the position index; fits
+		/// writes them as FITS files (Authorized, as FITS needs).
 		/// </summary>
-		internal static Focuser Capture(bool autofocus, Point[] stars, double best)
+		internal static Focuser Capture(bool autofocus, Point[] stars, double best, bool fits = false)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "shots" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			Focuser F = new Focuser();
+			if (fits) F.Authorized = true;
 			F.PCset.current.autofocus = autofocus;
 			F.Show();
 			F.PCset.current.target_folder = dir;
 			Thread watcher = new Thread(F.image_wait_worker);
 			watcher.Start();
 			Thread.Sleep(300);
-			Shot(dir, 0, stars, best, best);
+			Shot(dir, 0, stars, best, best, fits);
 			watcher.Join();
 			Pump(() => F.mainbitmap != null);
 			F.capturestart(F, EventArgs.Empty);
 			for (int ix = 1; ix <= 5; ix++)
-				Shot(dir, ix, stars, 9 + ix, best);
+				Shot(dir, ix, stars, 9 + ix, best, fits);
 			Pump(() => F.samples.Count == 5);
 			return F;
 		}
 
-		private static void Shot(string dir, int ix, Point[] stars, double position, double best)
+		private static void Shot(string dir, int ix, Point[] stars, double position, double best, bool fits)
 		{
-			string file = Path.Combine(dir, "shot" + ix + ".png");
+			string file = Path.Combine(dir, "shot" + ix + (fits ? ".fits" : ".png"));
 			double d = position - best;
 			using (Bitmap b = Frame(640, 480, stars, Math.Sqrt(2 + 3 * d * d)))
-				b.Save(file, ImageFormat.Png);
+				if (fits)
+					FITSTests.Write(file, 640, 480, i => b.GetPixel(i % 640, 479 - i / 640).R);
+				else
+					b.Save(file, ImageFormat.Png);
 			PositionIndex.write(file, position.ToString("##0.000"), Dai1math.xml_path());
 		}
 
