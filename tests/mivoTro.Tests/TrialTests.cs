@@ -81,11 +81,11 @@ namespace mivoTro.Tests
 			Thread.Sleep(300);
 			Shot(dir, 0, stars, best, best, fits);
 			watcher.Join();
-			Pump(() => F.mainbitmap != null);
+			ControllerTests.WaitFor(() => F.mainbitmap != null, 60000);
 			F.capturestart(F, EventArgs.Empty);
 			for (int ix = 1; ix <= 5; ix++)
 				Shot(dir, ix, stars, 9 + ix, best, fits);
-			Pump(() => F.samples.Count == 5);
+			ControllerTests.WaitFor(() => F.samples.Count == 5, 60000);
 			return F;
 		}
 
@@ -99,16 +99,6 @@ namespace mivoTro.Tests
 				else
 					b.Save(file, ImageFormat.Png);
 			PositionIndex.write(file, position.ToString("##0.000"), Dai1math.xml_path());
-		}
-
-		private static void Pump(Func<bool> done)
-		{
-			int limit = Environment.TickCount + 60000;
-			while (!done() && Environment.TickCount < limit)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
 		}
 	}
 }
