@@ -2729,6 +2729,7 @@ namespace mivoTro
 			if (getdevice && ASCOMdevice!=null)
 			{
 				ASCOMdevice.TempComp = !ASCOMdevice.TempComp;
+				setval.TempComp = ASCOMdevice.TempComp;
 				Setting_ini();
 			}
 		}

@@ -949,7 +949,7 @@ public class Focuser : System.Windows.Forms.Form
 						break;
 					default:
 						fs = new FileStream(@file, FileMode.Open, FileAccess.Read);
-						bitmap = new Bitmap(fs, false);
+						bitmap = (Bitmap)Image.FromStream(fs, false, true);
 						break;
 				}
 				break;
@@ -1969,16 +1969,14 @@ public class Focuser : System.Windows.Forms.Form
 			x += step;
 		halfx = ss / 2;
 		halfy = halfx;
-		// This clamp uses the overlay Image size, which Scope creates at control size, while the
-		// mouse path uses the BackgroundImage size.
 		if (x - halfx < 0)
 			x = halfx;
-		else if (originalpicture.Image.Width <= x + halfx)
-			x = originalpicture.Image.Width - 1 - halfx;
+		else if (originalpicture.BackgroundImage.Width <= x + halfx)
+			x = originalpicture.BackgroundImage.Width - 1 - halfx;
 		if (y - halfy < 0)
 			y = halfy;
-		else if (originalpicture.Image.Height <= y + halfy)
-			y = originalpicture.Image.Height - 1 - halfy;
+		else if (originalpicture.BackgroundImage.Height <= y + halfy)
+			y = originalpicture.BackgroundImage.Height - 1 - halfy;
 		pc = new Point(x, y);
 		Scope();
 	}
@@ -2995,6 +2993,10 @@ public class Focuser : System.Windows.Forms.Form
 			Analysis = new analysis(this);
 			MoveToScreen(Analysis, get_screen(this), new Point(this.Left + 75, this.Top + 100 + 50), Analysis.ClientSize);
 			Analysis.Show();
+			if (mainbitmap != null)
+			{
+				Analysis.sample_init(mainbitmap, PCset.current.Hdev, PCset.current.Vdev);
+			}
 			setting_menu_control5_text(false);
 			return;
 		}

@@ -36,7 +36,7 @@ namespace mivoTro
 		// レリーズ
 		public string releaseAddin { get; set; } = "";
 		public byte release_time { get; set; } = 1;
-		public int waitting { get; set; } = 10;
+		public int waitting { get; set; } = 30;
 		public int waitting_time { get; set; } = 2;
 		// 電動フォーカサー
 		public string focuser { get; set; } = "";

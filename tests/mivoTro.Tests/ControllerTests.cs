@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -65,6 +67,23 @@ namespace mivoTro.Tests
 			Assert.True(F.ctrl.Visible);
 			F.ctrl.ASCOMdevice.Move(1200);
 			Assert.True(WaitFor(() => !F.ctrl.setval.moving && F.ctrl.setval.current_position == 1200, 10000));
+			Close(F);
+		}
+
+		[Fact]
+		public void TempCompClickShowsTheDriversNewState()
+		{
+			Focuser F = Open("ASCOM.Simulator.Focuser", 0);
+			Button button = (Button)typeof(Controller).GetField("Tempcomp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ctrl);
+			// On the Constants page, as the user clicks it.
+			((TabControl)button.Parent.Parent).SelectedTab = (TabPage)button.Parent;
+			Assert.True(WaitFor(() => button.Visible, 5000));
+			FocuserTests.Raise(button, "OnClick", EventArgs.Empty);
+			Assert.True(F.ctrl.ASCOMdevice.TempComp);
+			Assert.Equal(Color.DarkRed, button.BackColor);
+			FocuserTests.Raise(button, "OnClick", EventArgs.Empty);
+			Assert.False(F.ctrl.ASCOMdevice.TempComp);
+			Assert.Equal(Color.WhiteSmoke, button.BackColor);
 			Close(F);
 		}
 

@@ -15,13 +15,15 @@ namespace mivoTro.Tests
 			Directory.CreateDirectory(folder);
 			string made = SettingsTests.Addin("Camera.dll");
 			Settings(new Camera.settings { Folder = folder, Sharpest = 2010, FocuserID = driver });
-			// Five samples 10 steps (0.05 mm) apart around preset 0, then to the graph's estimate.
+			// Five samples 10 steps (0.05 mm) apart around preset 0, then up to the graph's estimate
+			// past it by the back step (0.25 mm) and down again.
 			Focuser F = ControllerTests.Open(driver, 2000, s =>
 			{
 				s.releaseAddin = "Camera.dll";
 				s.target_folder = folder;
 				s.scanwidth = 0.2;
 				s.automove = true;
+				s.backstep = 50;
 				s.waitting_time = 0;
 			});
 			try

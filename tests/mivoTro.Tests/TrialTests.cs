@@ -64,7 +64,8 @@ namespace mivoTro.Tests
 		/// Loads a reference shot through the folder watcher, starts capture and adds five shots at
 		/// positions 10 .. 14 (sharpest at best) with their positions in the position index; fits
 		/// writes them as FITS files, and with analysis set the focus analysis window is opened
-		/// first (both authorised by the test itself, as FITS and the analysis need).
+		/// once the reference is loaded (both authorised by the test itself, as FITS and the
+		/// analysis need).
 		/// </summary>
 		internal static Focuser Capture(bool autofocus, Point[] stars, double best, bool analysis = false, bool fits = false)
 		{
@@ -74,19 +75,28 @@ namespace mivoTro.Tests
 			F.Authorized = fits || analysis;
 			F.PCset.current.autofocus = autofocus;
 			F.Show();
+			Load(F, dir, () => Shot(dir, 0, stars, best, best, fits));
 			if (analysis) F.setting_menu_control5_Click(F, EventArgs.Empty);
-			F.PCset.current.target_folder = dir;
-			Thread watcher = new Thread(F.image_wait_worker);
-			watcher.Start();
-			Thread.Sleep(300);
-			Shot(dir, 0, stars, best, best, fits);
-			watcher.Join();
-			ControllerTests.WaitFor(() => F.mainbitmap != null, 60000);
 			F.capturestart(F, EventArgs.Empty);
 			for (int ix = 1; ix <= 5; ix++)
 				Shot(dir, ix, stars, 9 + ix, best, fits);
 			ControllerTests.WaitFor(() => F.samples.Count == 5, 60000);
 			return F;
+		}
+
+		/// <summary>
+		/// The folder watcher finds the file that write puts into dir, and the main window loads it
+		/// as the reference.
+		/// </summary>
+		internal static void Load(Focuser F, string dir, Action write)
+		{
+			F.PCset.current.target_folder = dir;
+			Thread watcher = new Thread(F.image_wait_worker);
+			watcher.Start();
+			Thread.Sleep(300);
+			write();
+			watcher.Join();
+			ControllerTests.WaitFor(() => F.mainbitmap != null, 60000);
 		}
 
 		private static void Shot(string dir, int ix, Point[] stars, double position, double best, bool fits)
