@@ -41,8 +41,7 @@ namespace mivoTro.Tests
 			Focuser F = Shots.Capture(false, new[] { new Point(320, 240) }, 11.4, fits: true);
 			Trial T = null;
 			foreach (Trial t in F.samples.Values) if (t.Tposition == 12.0) T = t;
-			typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(T.Tpbox, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+			FocuserTests.Raise(T.Tpbox, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
 			Assert.True(F.dist.Visible);
 			Assert.Equal(" Position:12.000 whole data", F.dist.Text);
 			Assert.NotNull(((PictureBox)typeof(distribution).GetField("graphbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.dist)).Image);
