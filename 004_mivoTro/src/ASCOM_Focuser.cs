@@ -30,7 +30,7 @@ namespace mivoTro{
 		}
 		/// <summary>
 		/// Static fields mean all ASCOM_Focuser objects share one loaded driver; constructing
-		/// another replaces the previous one.
+		/// another replaces the previous one, and the last object's finalizer releases it.
 		/// </summary>
 		private static Assembly assembly = null;
 		private string path = "";
@@ -39,6 +39,8 @@ namespace mivoTro{
 		private static object instance = null;
 		private static MethodInfo[] Methods;
 		private static PropertyInfo[] Propertys;
+		private static int objects = 0;
+		private static readonly object gate = new object();
 		/// <summary>
 		/// Links immediately; when the file is missing or has no usable type, every member except
 		/// Link later throws.
@@ -46,10 +48,15 @@ namespace mivoTro{
 		public ASCOM_Focuser(string path, string ID){
 			this.path = path;
 			this.ID = ID;
-			link();
+			lock (gate){
+				objects++;
+				link();
+			}
 		}
 		~ASCOM_Focuser(){
-			dispose();
+			lock (gate){
+				if (--objects == 0) dispose();
+			}
 		}
 		private bool link(){
 			FileInfo F = new FileInfo(path);

@@ -30,7 +30,7 @@ namespace mivoTro{
 		}
 		/// <summary>
 		/// Shared static state: constructing a second Telescope disposes and replaces the first
-		/// one's driver.
+		/// one's driver, and the last object's finalizer releases it.
 		/// </summary>
 		private static Assembly assembly = null;
 		private string path = "";
@@ -39,13 +39,20 @@ namespace mivoTro{
 		static object instance = null;
 		 static MethodInfo[] Methods;
 		   static PropertyInfo[] Propertys;
+		private static int objects = 0;
+		private static readonly object gate = new object();
 		public Telescope(string path, string COM){
 			this.path = path;
 			this.COM = COM;
-			link();
+			lock (gate){
+				objects++;
+				link();
+			}
 		}
 		 ~Telescope(){
-			dispose();
+			lock (gate){
+				if (--objects == 0) dispose();
+			}
 		}
 		private bool link(){
 			FileInfo F = new FileInfo(path);

@@ -27,12 +27,20 @@ namespace mivoTro{
 		 /// </summary>
 		 static MethodInfo[] Methods = new MethodInfo[2];
 		 static PropertyInfo[] Propertys = new PropertyInfo[1];
+		private static int objects = 0;
+		private static readonly object gate = new object();
 		public Utilities(string path){
 			this.path = path;
-			link();
+			lock (gate){
+				objects++;
+				link();
+			}
 		}
+		// The add-in instance is shared, so only the last object alive releases it.
 		~Utilities(){
-			dispose();
+			lock (gate){
+				if (--objects == 0) dispose();
+			}
 		}
 		/// <summary>
 		/// Returns true only when an IUtilities type yields an instance; failures dispose and

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Xunit;
 
@@ -19,6 +20,28 @@ namespace mivoTro.Tests
 			int reached = F.Position;
 			F.dispose();
 			Assert.Equal(target, reached);
+		}
+
+		[Fact]
+		public void ProxiesKeepWorkingWhenAnOlderOneIsCollected()
+		{
+			string bridge = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ASCOMbridge.dll");
+			Drop(bridge);
+			ASCOM_Focuser F = new ASCOM_Focuser(bridge, "ASCOM.Simulator.Focuser");
+			Utilities U = new Utilities(bridge);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.Equal(20000, F.MaxStep);
+			Assert.Equal("Telescope", U.DeviceType);
+			F.dispose();
+			U.dispose();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void Drop(string bridge)
+		{
+			new ASCOM_Focuser(bridge, "ASCOM.Simulator.Focuser");
+			new Utilities(bridge);
 		}
 
 		[Fact]
