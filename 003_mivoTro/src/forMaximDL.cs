@@ -643,6 +643,7 @@ namespace mivoTro
                 while ((!result) && (retry > 0));
                 if (!result)
                 {
+                    parent.restore_binning( parent.XBIN, parent.YBIN );
                     // MaxIm is seriously messed up - and there is nothing we can do about it
                     // at this level.  Instead, throw a message box
                     MessageBox.Show( "Driver was disconnected." );
@@ -651,12 +652,22 @@ namespace mivoTro
                 //
                 do
                 {
-                    // The camera is polled every 100 ms until it reports the image ready.
+                    // The camera is polled every 100 ms until it reports the image ready, or
+                    // until its link drops.
                     Thread.Sleep( 100 );
                     Application.DoEvents();
+                    result = parent.connect;
                 }
-                while (!parent.imageready());
-                result = parent.save_image( parent.setting.Folder, parent.setting.Filename );
+                while (result && !parent.imageready());
+                if (!result) return;
+                try
+                {
+                    result = parent.save_image( parent.setting.Folder, parent.setting.Filename );
+                }
+                catch
+                {
+                    result = false;
+                }
                 // The binning is put back only after the save, so the saved image keeps the
                 // requested binning.
                 parent.restore_binning( parent.XBIN, parent.YBIN );

@@ -341,6 +341,7 @@ namespace mivoTro
                 // Opening also enables the link. Any failure releases both objects and returns
                 // false.
                 connect = true;
+                if (!Connected) close_COM();
                 return Connected;
             }
             catch
