@@ -1,10 +1,10 @@
 namespace ASCOMbridge
 {
     /// <summary>
-    /// Wraps a driver focuser behind mivoTro.IFocuser so every driver exception is swallowed and a
-    /// fixed fallback value comes back instead.
+    /// Wraps a driver focuser behind mivoTro.IFocuser so every driver exception except Position's is
+    /// swallowed and a fixed fallback value comes back instead.
     /// </summary>
-    public class ASCOMFocuser : mivoTro.IFocuser
+    public class ASCOMFocuser : mivoTro.IFocuser, System.IDisposable
     {
         #region Internal
         private ASCOM.DriverAccess.Focuser AFocuser;
@@ -17,9 +17,14 @@ namespace ASCOMbridge
         }
         ~ASCOMFocuser()
         {
-            // Runs on the finalizer thread, so the driver is released only when the wrapper is
-            // collected.
+            // Runs on the finalizer thread, when the wrapper is collected without Dispose.
             if (AFocuser != null) AFocuser.Dispose();
+        }
+        public void Dispose()
+        {
+            if (AFocuser != null) AFocuser.Dispose();
+            AFocuser = null;
+            System.GC.SuppressFinalize(this);
         }
         #endregion
 
@@ -59,8 +64,8 @@ namespace ASCOMbridge
             get
             {
                 try { return AFocuser.MaxIncrement; } catch { }
-                // A zero fallback for MaxIncrement, MaxStep, Position and StepSize cannot be told
-                // apart from a real zero.
+                // A zero fallback for MaxIncrement, MaxStep and StepSize cannot be told apart from
+                // a real zero.
                 return 0;
             }
         }
@@ -76,8 +81,8 @@ namespace ASCOMbridge
         {
             get
             {
-                try { return AFocuser.Position; } catch { }
-                return 0;
+                // A driver error reaches the caller, as no fallback can pass for a position.
+                return AFocuser.Position;
             }
         }
         public double StepSize
