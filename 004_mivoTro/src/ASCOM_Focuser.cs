@@ -113,7 +113,7 @@ namespace mivoTro{
 				if (instance != null){
 					MethodInfo mi = Methods[(int)method.Dispose];
 					if (mi != null){
-						mi.Invoke(instance, new object[] { });
+						try{ mi.Invoke(instance, new object[] { }); } catch{ }
 					}
 					instance = null;
 					constructor = null;

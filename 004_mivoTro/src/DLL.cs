@@ -159,13 +159,13 @@ namespace mivoTro{
 						dispose();
 					}
 				}
-				if (instance != null){
+				if ((instance != null) && (Propertys[(int)property.connect] != null)){
 					Propertys[(int)property.connect].SetValue(instance, value, null);
 				}
 			}
 		}
 		public bool setup(){
-			return (instance != null) ? (bool)Methods[(int)method.setup].Invoke(instance, new object[] { }) : false;
+			return ((instance != null) && (Methods[(int)method.setup] != null)) ? (bool)Methods[(int)method.setup].Invoke(instance, new object[] { }) : false;
 		}
 
 		/// <summary>
@@ -177,7 +177,7 @@ namespace mivoTro{
 				if (instance != null){
 					MethodInfo mi = Methods[(int)method.dispose];
 					if(mi != null){
-						mi.Invoke(instance, new object[] { });
+						try{ mi.Invoke(instance, new object[] { }); } catch{ }
 					}
 					instance = null;
 					constructor = null;
@@ -197,7 +197,7 @@ namespace mivoTro{
 				return (instance != null) ? ((Propertys[(int)property.filter] != null) ? (int)Propertys[(int)property.filter].GetValue(instance, null) : -1) : -1;
 			}
 			set{
-				if(instance != null){
+				if((instance != null) && (Propertys[(int)property.filter] != null)){
 					Propertys[(int)property.filter].SetValue(instance, value, null);
 				}
 			}

@@ -66,10 +66,10 @@ namespace mivoTro{
 			string full = get_root() + inifile;
 			try{
 				File.Delete(full);
-				Stream fs = new FileStream(full,FileMode.Create);
-				XmlSerializer ser = new XmlSerializer(type);
-				ser.Serialize(fs,obj);
-				fs.Close();
+				using (Stream fs = new FileStream(full,FileMode.Create)){
+					XmlSerializer ser = new XmlSerializer(type);
+					ser.Serialize(fs,obj);
+				}
 			}
 			catch(Exception E){
 				MessageBox.Show(E.ToString());
@@ -83,12 +83,12 @@ namespace mivoTro{
 			object tt;
 			string full = get_root() + inifile;
 			try{
-				Stream fs = new FileStream(full,FileMode.Open);
-				XmlSerializer ser = new XmlSerializer(type);
-				// DTD processing and external resolution are turned off for the settings file.
-				XmlReader reader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-				tt = Convert.ChangeType(ser.Deserialize(reader),type);
-				fs.Close();
+				using (Stream fs = new FileStream(full,FileMode.Open)){
+					XmlSerializer ser = new XmlSerializer(type);
+					// DTD processing and external resolution are turned off for the settings file.
+					XmlReader reader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+					tt = Convert.ChangeType(ser.Deserialize(reader),type);
+				}
 			}
 			catch{
 				tt = type.GetConstructor(new Type[]{}).Invoke(new object[]{}); //最後のは使う時にするキャスト
