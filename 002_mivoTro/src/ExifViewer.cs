@@ -113,12 +113,14 @@ namespace mivoTro
 
 			if(fbd.ShowDialog() != DialogResult.OK)
 			{
+				fbd.Dispose();
 				return;
 			}
 			// Cleared only after OK, so cancelling keeps the previous listing.
 			this.textBox1.Text = "";
 
             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(fbd.SelectedPath);
+            fbd.Dispose();
             // Lists only .jpg files directly in the chosen folder, not in subfolders.
             foreach (System.IO.FileInfo fi in di.GetFiles("*.jpg")) 
             {

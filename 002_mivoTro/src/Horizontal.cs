@@ -41,10 +41,10 @@ namespace mivoTro
 				if(components != null)
 				{
 					components.Dispose();
-					// dispose bitmap
-					if(lB!=null){
-						lB.Dispose() ;
-					}
+				}
+				// dispose bitmap
+				if(lB!=null){
+					lB.Dispose() ;
 				}
 			}
 			base.Dispose( disposing );
@@ -147,6 +147,7 @@ namespace mivoTro
 					g.DrawLine(pen,previous,current);
 					previous=current;
 				}
+				pen.Dispose();
 			}
 			// The old bitmap is released before the new one replaces it.
 			if (Hgraph.Image != null){

@@ -56,7 +56,7 @@ namespace mivoTro
 				while(sr.Peek()>0){
 					// Any of tab, ',', ';' or ':' separates name and value. A line without one
 					// makes s[1] throw, and a repeated name makes Add throw.
-					string[] s=sr.ReadLine().Split(new char[]{'\t',',',';',':'});
+					string[] s=sr.ReadLine().Split(new char[]{'\t',',',';',':'},2);
 					// The existing line for this file is not copied, and exist stops the rewrite.
 					if(s[0]==filename){
 						exist=true;
@@ -238,9 +238,9 @@ namespace mivoTro
 				case 4:
 					if(order){
 						return ((b[position+1]<<8) + b[position]
-							+(((b[position+3]<<8) + b[position+2])<<8));
+							+(((b[position+3]<<8) + b[position+2])<<16));
 					}else{
-						return (((((b[position]<<8) + b[position+1])<<8)
+						return (((((b[position]<<8) + b[position+1])<<16)
 							+ (b[position+2]<<8)
 							+b[position+3]));
 					}

@@ -89,6 +89,7 @@ namespace mivoTro
 			ctrl.guardit(true);
 			System.Threading.Thread.Sleep(25);
 			if (!ctrl.guardit_result) {
+				sampling_seq = false;
 				return;
 			}
 			ctrl.pForm.Autostart = DateTime.Now;
