@@ -53,28 +53,9 @@ namespace mivoTro
                 xy += D[i, 1] * D[i, 0];
                 y += D[i, 1];
             }
-            //round-off error が発生している場合はerrorを回避する
-            if (Math.Abs(x1) < 0.01 && Math.Abs(x3) < 0.01 && len > 3)
-            {
-                // Sums again without row 0 and fits the remaining len-1 points.
-                x4 = 0.0; x3 = 0.0; x2 = 0.0; x1 = 0.0; x2y = 0.0; xy = 0.0; y = 0.0;
-
-                for (i = 1; i < len; i++)
-                {
-	                x4 += Math.Pow(D[i, 0], 4.0);
-	                x3 += Math.Pow(D[i, 0], 3.0);
-	                x2 += Math.Pow(D[i, 0], 2.0);
-	                x1 += D[i, 0];
-	                x2y += D[i, 1] * Math.Pow(D[i, 0], 2.0);
-	                xy += D[i, 1] * D[i, 0];
-	                y += D[i, 1];
-                }
-                len--;
-            }
-
-            a1 = x4 * x1 - x3 * x2;
-            a2 = x3 * x1 - x2 * x2;
-            a3 = x2y * x1 - xy * x2;
+            a1 = x4 * len - x2 * x2;
+            a2 = x3 * len - x1 * x2;
+            a3 = x2y * len - y * x2;
             b1 = x3 * len - x2 * x1;
             b2 = x2 * len - x1 * x1;
             b3 = xy * len - y * x1;
@@ -84,9 +65,9 @@ namespace mivoTro
             if (det != 0.0)
             {
                 a = (a3 * b2 - b3 * a2) / det;
-                if (a2 != 0.0) 
+                if (b2 != 0.0) 
                 {
-                    b = (a3 - a1 * a) / a2;
+                    b = (b3 - b1 * a) / b2;
                     if (x2 != 0.0)
                         c = (x2y - x4 * a - x3 * b) / x2;
                 }
@@ -100,7 +81,7 @@ namespace mivoTro
         {
             double dx = p1.X - p2.X;
             double dy = p1.Y - p2.Y;
-            if (r == 0.0) r = double.MinValue;
+            if (r == 0.0) r = double.Epsilon;
             return Math.Exp(-(dx * dx + dy * dy) / r);
         }
 

@@ -39,6 +39,22 @@ namespace mivoTro.Tests
 			Assert.InRange(F.Graph.focusHere, 11.1, 11.7);
 			F.Dispose();
 		}
+
+		[Fact]
+		public void FitOfPositionsSummingToZero()
+		{
+			double a, b, c;
+			Dai1math.GLS(new double[,] { { -1, 4 }, { 0, 1 }, { 1, 2 } }, out a, out b, out c);
+			Assert.Equal(2, a, 9);
+			Assert.Equal(-1, b, 9);
+			Assert.Equal(1, c, 9);
+		}
+
+		[Fact]
+		public void ZeroRadiusWeightsOnlyTheCentre()
+		{
+			Assert.InRange(Dai1math.Gaussian(new Point(0, 0), new Point(3, 4), 0), 0, 0.01);
+		}
 	}
 
 	/// <summary>
