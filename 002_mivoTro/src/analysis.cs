@@ -59,7 +59,8 @@ namespace mivoTro
 					template.Dispose();
 				}
 				if(sampleImage != null){
-					sampleImage.Dispose();
+					// sampleImage is the main window's picture (see sampling), so it is only let go.
+					sampleImage = null;
 				}
 				if(BW != null){
 					BW.Dispose();
@@ -708,6 +709,7 @@ namespace mivoTro
 			for(int i=1;i<Vdev;i++){
 				g.DrawLine(p,new Point(0,BHeight * i),new Point(TBitmap.Width,BHeight * i));
 			}
+			p.Dispose();
 			p = new Pen(Color.White);
 			p.Width = TBitmap.Width / 56;
 			if(p.Width == 0){
@@ -775,8 +777,11 @@ namespace mivoTro
 			g.Dispose();
 			p.Dispose();
 			pR.Dispose();
+			f.Dispose();
+			sb.Dispose();
 			// Assignment is retried until it succeeds, with a pause and a collection between
-			// tries.
+			// tries. The picture it replaces is disposed, unless it is the template itself.
+			Image old = originalpicture.Image;
 			while(true){
 				try{
 					originalpicture.Image = TBitmap;
@@ -788,6 +793,9 @@ namespace mivoTro
 					continue;
 				}
 				break;
+			}
+			if(old != null && old != template){
+				old.Dispose();
 			}
 			string aveS = (μ != double.MinValue) ? μ.ToString("#0.000") : "     ";
 			string sdS = (μ != double.MinValue) ? σ.ToString("#0.000") : "     ";
