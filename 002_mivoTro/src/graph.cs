@@ -243,14 +243,14 @@ namespace mivoTro
 			// The client area is held to at least 250 by 200; the handler is detached while
 			// resizing so setting ClientSize does not re-enter it.
 			if(this.ClientSize.Width<250) {adjust=true;sz=new Size(250,this.ClientSize.Height);}
-			if(this.ClientSize.Height<200){adjust=true;sz=new Size(this.ClientSize.Width,200);}
-			draw_graph(false,CM_now,auto);
+			if(this.ClientSize.Height<200){adjust=true;sz=new Size(sz.Width,200);}
 			if(adjust){
 				Resize-=new System.EventHandler(this.graph_Resize);
 				this.ClientSize=sz;
 				Resize+=new System.EventHandler(this.graph_Resize);
 			}
 			this.ResumeLayout();
+			draw_graph(false,CM_now,auto);
 		}
 		private void graph_Move(object sender,System.EventArgs e)
 		{
@@ -337,7 +337,7 @@ namespace mivoTro
 							else{simg=null;}
 							if(pForm.Analysis.samples.Contains(find_key2)){sample=(int[])pForm.Analysis.samples[find_key2];}
 							if(simg==null){continue;}
-							if(sample.Equals(new int[9]{YY_min[0],YY_min[1],YY_min[2],YY_min[3],YY_min[4],YY_min[5],YY_min[6],YY_min[7],YY_min[8]})){continue;}
+							if(!pForm.Analysis.samples.Contains(find_key2)){continue;}
 
 							for(int c=0;c<9;c++){
 								DataRow row=DATA.NewRow();
@@ -618,8 +618,8 @@ namespace mivoTro
 			gtx.DrawString(massage3,font,br_wh,new Point(x_max/2-(int)(4*font.Size),y_max-1*font.Height),stf);
 			stf.FormatFlags=StringFormatFlags.DirectionVertical;
 			gtx.DrawString(massage4,font,br_wh,new Point(X_1/2,y_max/2-(int)(6*font.Size)),stf);
-			stf=new StringFormat();stf.LineAlignment=StringAlignment.Near;
-			font=new Font(ff,Y_o/2f,FontStyle.Bold);
+			stf.Dispose();stf=new StringFormat();stf.LineAlignment=StringAlignment.Near;
+			font.Dispose();font=new Font(ff,Y_o/2f,FontStyle.Bold);
 			int mark_y=Y_o/2;int xx=x_max/3-(int)(4*font.Size);
 			gtx.DrawString(hc,font,br_wh,new Point(xx,Y_o/4),stf);
 			gtx.DrawArc(pen_share,new Rectangle(new Point(xx-(int)font.Size,mark_y),new Size(4,4)),0,360);
@@ -645,14 +645,14 @@ namespace mivoTro
 				// division by zero.
 				double Y_zdiv=(double)(Ymax)/(double)(adjust_max!=adjust_min?adjust_max-adjust_min:1);
 				double X_zdiv=((double)Xmax)/(double)(XX_max!=XX_min?XX_max-XX_min:1);
-				font=new Font("Arial",Y_o/2f);
-				stf=new StringFormat();
+				font.Dispose();font=new Font("Arial",Y_o/2f);
+				stf.Dispose();stf=new StringFormat();
 				string zz;
 				zz=adjust_max.ToString("#0");gtx.DrawString(zz,font,br_wh,new Point(2*X_1-(int)(zz.Length*font.Size),Y_o-font.Height/2),stf);
 				zz=adjust_min.ToString("#0");gtx.DrawString(zz,font,br_wh,new Point(2*X_1-(int)(zz.Length*font.Size),y_max-3*Y_o-font.Height/2),stf);
 
 				stf.FormatFlags=StringFormatFlags.DirectionVertical;
-				font=new Font("Arial",Y_o/2f);
+				font.Dispose();font=new Font("Arial",Y_o/2f);
 				bool err_draw=false;
 				int loop_start=(all?(int)(0):(int)(use_level));
 				int loop_max=(all?(int)(9):(int)(use_level+1));
@@ -702,17 +702,17 @@ namespace mivoTro
 					if(XX_min<=focusHere && focusHere<=XX_max && focus_d>0){
 						int focus_pix=2*X_1+(int)((focusHere-XX_min)*X_zdiv);
 						gtx.DrawLine(pen_sekai,new Point(focus_pix,y_max-3*Y_1),new Point(focus_pix,Y_1));
-						stf=new StringFormat();stf.LineAlignment=StringAlignment.Center;
-						font=new Font(ff,(float)(2.0*Y_o/3.3),FontStyle.Bold);
+						stf.Dispose();stf=new StringFormat();stf.LineAlignment=StringAlignment.Center;
+						font.Dispose();font=new Font(ff,(float)(2.0*Y_o/3.3),FontStyle.Bold);
 						gtx.DrawString(hr,font,br_wh,new Point(focus_pix-(int)(5*font.Size),y_max/2-(int)(font.Size*2.0f)),stf);
-						font=new Font(ff,(float)(4.0*Y_o/3.3),FontStyle.Bold);
+						font.Dispose();font=new Font(ff,(float)(4.0*Y_o/3.3),FontStyle.Bold);
 						gtx.DrawString(focusHere.ToString("##0.000"),font,br_wh,new Point(focus_pix-(int)(1.5*font.Size),y_max/2),stf);
 
 						dataview.RowFilter="slicelevel="+use_level;
 						// All rows of one level carry the same error, so the first row is enough.
 						DataRowView dx=dataview[0];
 						double errorval=(double)dx[4];
-						font=new Font(ff,(float)(2.0*Y_o/3.3),FontStyle.Bold);
+						font.Dispose();font=new Font(ff,(float)(2.0*Y_o/3.3),FontStyle.Bold);
 						// Errors of 10 or more (including the Double.MaxValue marker) are shown as
 						// asterisks; smaller values are shown times 100.
 						string err=(errorval<10)?(errorval*100).ToString("#0.000"):"*****";
@@ -722,6 +722,7 @@ namespace mivoTro
 			}
 			graphbox.Image=(Image)Gbitmap;
 			gtx.Dispose();
+			pen_wh.Dispose();pen_share.Dispose();pen_guest.Dispose();pen_sekai.Dispose();br_wh.Dispose();font.Dispose();stf.Dispose();
 			// Only the shared-sample graph marks the nearest sample image.
 			if(index<0){check_nearest();}
 		}
@@ -739,6 +740,7 @@ namespace mivoTro
 			// Double.MinValue means no focus estimate has been made yet.
 			if(focusHere==Double.MinValue){return;}
 			double minimum=double.MaxValue;string nearest="";
+			pForm.samples_inuse.WaitOne();
 			foreach(string title in pForm.samples.Keys){
 				Trial sm=(Trial)pForm.samples[title];
 				if(sm.Tpath==pForm.filedia.FileName){continue;}
@@ -748,6 +750,7 @@ namespace mivoTro
 					nearest=title;
 				}
 			}
+			pForm.samples_inuse.ReleaseMutex();
 			// The old border is removed before the new one is drawn so exactly one sample stays
 			// highlighted.
 			if(nearest!=""){
