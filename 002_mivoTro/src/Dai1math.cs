@@ -53,6 +53,25 @@ namespace mivoTro
                 xy += D[i, 1] * D[i, 0];
                 y += D[i, 1];
             }
+            //round-off error が発生している場合はerrorを回避する
+            if (Math.Abs(x1) < 0.01 && Math.Abs(x3) < 0.01 && len > 3)
+            {
+                // Sums again without row 0 and fits the remaining len-1 points.
+                x4 = 0.0; x3 = 0.0; x2 = 0.0; x1 = 0.0; x2y = 0.0; xy = 0.0; y = 0.0;
+
+                for (i = 1; i < len; i++)
+                {
+	                x4 += Math.Pow(D[i, 0], 4.0);
+	                x3 += Math.Pow(D[i, 0], 3.0);
+	                x2 += Math.Pow(D[i, 0], 2.0);
+	                x1 += D[i, 0];
+	                x2y += D[i, 1] * Math.Pow(D[i, 0], 2.0);
+	                xy += D[i, 1] * D[i, 0];
+	                y += D[i, 1];
+                }
+                len--;
+            }
+
             a1 = x4 * len - x2 * x2;
             a2 = x3 * len - x1 * x2;
             a3 = x2y * len - y * x2;
