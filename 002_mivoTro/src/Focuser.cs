@@ -883,6 +883,7 @@ public class Focuser : System.Windows.Forms.Form
 			{
 				System.Threading.Thread.Sleep(200);
 				Application.DoEvents();
+				FI.Refresh();
 				if (!FI.Exists) return false;
 				if (length == FI.Length)
 				{
@@ -949,7 +950,7 @@ public class Focuser : System.Windows.Forms.Form
 						break;
 					default:
 						fs = new FileStream(@file, FileMode.Open, FileAccess.Read);
-						bitmap = (Bitmap)Image.FromStream(fs, false, true);
+						using (Image image = Image.FromStream(fs, false, true)) bitmap = new Bitmap(image);
 						break;
 				}
 				break;
@@ -966,8 +967,7 @@ public class Focuser : System.Windows.Forms.Form
 			finally
 			{
 				// The stream is closed on every attempt. A GDI+ bitmap built from a stream can
-				// need that stream, so the bitmap is not used past this point without a copy being
-				// made.
+				// need that stream, so the default branch keeps a copy made before it closes.
 				if (fs != null) fs.Close();
 				toolStripTextBox1.Clear();
 				Application.DoEvents();
@@ -1020,7 +1020,7 @@ public class Focuser : System.Windows.Forms.Form
 			if (next != "")
 			{
 				currentfile = next;
-				if (workbitmap != null) workbitmap.Dispose();
+				if (workbitmap != null && workbitmap != originalpicture.BackgroundImage) workbitmap.Dispose();
 				workbitmap = getImage(currentfile);
 				if (workbitmap != null)
 				{
@@ -1340,6 +1340,7 @@ public class Focuser : System.Windows.Forms.Form
 		columns = area.Width / (T.Tpbox.Width + 10);
 		if (columns == 0) columns = 1;
 		layout_inuse.WaitOne();
+		bool ticking = Scan_interval.Enabled;
 		Scan_interval.Stop();
 		capturepanel.SuspendLayout();
 		capturepanel.AutoScrollPosition = new Point(0, 0);
@@ -1370,7 +1371,7 @@ public class Focuser : System.Windows.Forms.Form
 			capturepanel.ScrollControlIntoView(T.Tpbox);
 		}
 		layout_inuse.ReleaseMutex();
-		Scan_interval.Start();
+		if (ticking) Scan_interval.Start();
 	}
 
 	/// <summary>
@@ -2050,10 +2051,6 @@ public class Focuser : System.Windows.Forms.Form
 			double		rate;
 			int			scopesize;
 
-			if (originalpicture.Image != null)
-			{
-				originalpicture.Image.Dispose();
-			}
 			background = get_backgroundcolor();
 			autocolor = get_defcolor2();
 			scopecolor = get_defcolor();
@@ -2452,6 +2449,7 @@ public class Focuser : System.Windows.Forms.Form
 							pc = finder.SampleScope[finder.Selected].center;
 						}
 						grapfs_clear();
+						if (finder == null) finder = new Finder(this);
 						finder.init(mainbitmap);
 					}
 					else if (Graph == null || (Graph != null && !Graph.Visible))
@@ -2503,6 +2501,10 @@ public class Focuser : System.Windows.Forms.Form
 						toolStripTextBox2.Text = LC.get_massage("キャプチャ中");
 						block_buttons(false);
 					}
+					else
+					{
+						capture_start = false;
+					}
 					Scan_interval.Start();
 				}
 				else
@@ -2540,8 +2542,11 @@ public class Focuser : System.Windows.Forms.Form
 					Scope();
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				capture_start = false;
+				Scan_interval.Start();
+				MessageBox.Show(ex.Message, Btitle);
 			}
 			finally
 			{
