@@ -2230,6 +2230,7 @@ public class Focuser : System.Windows.Forms.Form
 		g.DrawLine(pen, view.Width / 2, 0, view.Width / 2, markh);
 		g.DrawLine(pen, view.Width / 2, view.Height - markh, view.Width / 2, view.Height);
 		g.Dispose();
+		pen.Dispose();
 		if (Loupe.loupeBox.Image != null)
 		{
 			Loupe.loupeBox.Image.Dispose();
@@ -2827,6 +2828,7 @@ public class Focuser : System.Windows.Forms.Form
 		slice = t.slice[level];
 		p1 = new Point((int)(xrate * from), lab.Height - 1 - (int)(slice * yrate));
 		p2 = new Point((int)(xrate * to), lab.Height - 1 - (int)(slice * yrate));
+		pen.Dispose();
 		pen = new Pen(get_defcolor());
 		pen.DashStyle = DashStyle.Custom;
 		pen.DashPattern = new float[] { 2.5f, 2.5f };
@@ -2838,6 +2840,9 @@ public class Focuser : System.Windows.Forms.Form
 		indent = (4 - text.Length) * 6;
 		g.DrawString(text, font, brush, new Point(lab.Width - 30 + indent, lab.Height - 17));
 		g.Dispose();
+		pen.Dispose();
+		brush.Dispose();
+		font.Dispose();
 		return result;
 	}
 
@@ -2880,11 +2885,13 @@ public class Focuser : System.Windows.Forms.Form
 		slice = t.slice[level];
 		p1 = new Point(lab.Width - 1 - (int)(slice * xrate), (int)(yrate * from));
 		p2 = new Point(lab.Width - 1 - (int)(slice * xrate), (int)(yrate * to));
+		pen.Dispose();
 		pen = new Pen(get_defcolor());
 		pen.DashStyle = DashStyle.Custom;
 		pen.DashPattern = new float[] { 2.5f, 2.5f };
 		g.DrawLine(pen, p1, p2);
 		g.Dispose();
+		pen.Dispose();
 		return result;
 	}
 
