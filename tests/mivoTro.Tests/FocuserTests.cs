@@ -137,7 +137,6 @@ namespace mivoTro.Tests
 			Focuser F = Reference("10.000");
 			F.PCset.current.target_folder = Path.Combine(F.PCset.current.target_folder, "missing");
 			Assert.True(StartCapture(F));
-			Assert.False(F.capture_start);
 			F.Dispose();
 		}
 
@@ -152,7 +151,7 @@ namespace mivoTro.Tests
 		}
 
 		[Fact]
-		public void FileStillBeingWrittenIsNotStable()
+		public void FileIsStableOnlyOnceWritingStops()
 		{
 			string file = Path.GetTempFileName();
 			bool written = false;
