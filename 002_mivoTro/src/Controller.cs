@@ -1655,11 +1655,13 @@ namespace mivoTro
 		/// Connects to the driver with the given ID and returns whether it is connected. An empty
 		/// ID returns false without any change. If the same ID is already connected, it returns
 		/// true without reconnecting. Any earlier device is disconnected and disposed first, and
-		/// getdevice stays false until the new connection is confirmed.
+		/// getdevice stays false until the new connection is confirmed. Called from another thread
+		/// (a move's), it runs on the UI thread.
 		/// </summary>
 		private bool get_controlor(string ID)
 		{
 			if (ID=="") { return false; }
+			if (this.InvokeRequired) return (bool)this.Invoke(new Func<string, bool>(get_controlor), new object[] { ID });
 			if (getdevice && ASCOMdevice!=null && IDsave==ID && ASCOMdevice.Connected ) return true;
 
 			if (getdevice || ASCOMdevice!=null) 
@@ -1795,7 +1797,8 @@ namespace mivoTro
 							MessageBox.Show(pForm.LC.get_massage("サンプル・ステップの調整に失敗しました。" ) );
 							throw e;
 						}
-						firstdelay.Start();
+						// A reconnect made by a move's thread leaves that move's target standing.
+						if (!setval.moving) firstdelay.Start();
 					}
 				} else 
 				{
@@ -2111,8 +2114,9 @@ namespace mivoTro
 
 			// This is reached only when neither leg returned early, either because a leg never
 			// started, never arrived, or threw. Clearing moving here lets later moves be accepted.
+			// The message shows on the UI thread.
 			this.setval.moving = false;
-			pForm.LC.MessageBox_Show("移動に失敗しました。", this.Text);
+			this.Invoke(new Func<string, string, DialogResult>(pForm.LC.MessageBox_Show), new object[] { "移動に失敗しました。", this.Text });
 		}
 
 		/// <summary>
@@ -2174,8 +2178,8 @@ namespace mivoTro
 		/// <summary>
 		/// Waits until the position is near p and IsMoving has been false for at least three
 		/// consecutive polls. For mivoTro and SCOPE11 it also stops early once the position has been
-		/// unchanged for Multe polls (about 1 s at Delay 100 ms). The caller gets the final
-		/// nearness result.
+		/// unchanged for Multe polls (about 1 s at Delay 100 ms), for other devices once IsMoving has
+		/// been false for Multe polls. The caller gets the final nearness result.
 		/// </summary>
 		private bool reach_to( int p, int q)
 		{
@@ -2183,13 +2187,14 @@ namespace mivoTro
 			int d_move=0, take_off=0;
 			if (myDevice == device.ELSE)
 			{
-				// For device.ELSE there is no stall exit, so this loop only ends once the position
-				// is near p and the device has stopped.
+				// For device.ELSE the stall exit is IsMoving staying false for Multe polls, so a
+				// device that stops short of p (a limit, or Halt) ends the loop too.
 				do {
 					Thread.Sleep(Delay);
 					Application.DoEvents();
 					if (ASCOMdevice_IsMoving) d_move = 0;
 					else d_move +=1;
+					if (d_move >= Multe) break;
 					take_off +=1;
 				} while (!Dai1math.is_near(myDevice, p, setval.current_position) || d_move <3);
 			}

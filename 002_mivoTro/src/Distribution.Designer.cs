@@ -22,6 +22,8 @@ namespace mivoTro
         public distribution(Focuser F)
         {
             pForm = F;
+            // 初期化中のリサイズで描画がタイトルを上書きするため、先に取得する
+            title = pForm.LC.get_massage("度数分布");
             InitializeComponent();
         }
 
@@ -78,6 +80,7 @@ namespace mivoTro
             x = this.graphbox.ClientSize.Width;
             y = this.graphbox.ClientSize.Height;
 
+            if (G != null) G.Dispose();
             if (Gbitmap != null) Gbitmap.Dispose();
 
             Gbitmap = new Bitmap(x, y);
@@ -114,6 +117,7 @@ namespace mivoTro
             ty = y2 / (double)dmax;
             tx = x0 / (double)(max - min);
             sf.FormatFlags = StringFormatFlags.DirectionVertical;
+            f.Dispose();
             f = new Font(dname, (float)(yy / 2.5));
             G.DrawString(min.ToString("#0"), f, b, new Point(xx - (int)f.Size, y - yy * 2 + (int)f.Size / 2), sf);
             G.DrawString(max.ToString("#0"), f, b, new Point(x - xx - (int)f.Size, y - yy * 2 + (int)f.Size / 2), sf);
@@ -128,6 +132,7 @@ namespace mivoTro
                 G.DrawLine(p1, new Point(xx + (int)(tx * (lower - mm[1])), y - yy * 2), new Point(xx + (int)(tx * (lower - mm[1])), yy));
                 G.DrawLine(p2, new Point(xx + (int)(tx * (upper - mm[1])), y - yy * 2), new Point(xx + (int)(tx * (upper - mm[1])), yy));
             }
+            p.Dispose(); p1.Dispose(); p2.Dispose(); p3.Dispose(); b.Dispose(); f.Dispose(); sf.Dispose();
             if(graphbox.Image != null) graphbox.Image.Dispose();
             graphbox.Image = Gbitmap;
         }
@@ -176,10 +181,8 @@ namespace mivoTro
             if (this.ClientSize.Height < 100)
             {
                 resized = true;
-                sz = new Size(this.ClientSize.Width, 100);
+                sz = new Size(sz.Width, 100);
             }
-
-            drawgraph_sub();
 
             if (resized)
             {
@@ -188,6 +191,8 @@ namespace mivoTro
                 this.Resize += new EventHandler(distribution_Resize);
             }
             this.ResumeLayout();
+            // 最小サイズにしてから描く
+            drawgraph_sub();
         }
 
         protected override void Dispose(bool disposing)

@@ -78,15 +78,15 @@ namespace mivoTro
 		}
 
 		/// <summary>
-		/// With menu true, every item must be a ToolStripMenuItem, because the foreach casts each
-		/// one. That branch never changes fonts.
+		/// With menu true, the drop-downs of menu items are translated too, and separators pass
+		/// through. That branch never changes fonts.
 		/// </summary>
 		public void convert2(ToolStripItemCollection ts,bool menu){
 			if(menu){
-				foreach(ToolStripMenuItem t in ts){
+				foreach(ToolStripItem t in ts){
 					t.Text=this.get_massage(t.Text);
-					if(t.HasDropDownItems){
-						convert2(t.DropDownItems,true);
+					if((t is ToolStripMenuItem)&&((ToolStripMenuItem)t).HasDropDownItems){
+						convert2(((ToolStripMenuItem)t).DropDownItems,true);
 					}
 				}
 			}else{

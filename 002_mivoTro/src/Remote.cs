@@ -98,11 +98,16 @@ namespace mivoTro
 				if (pForm.PCset.current.clientaddress=="")
 					allow = true;
 				else {
-					foreach (IPAddress a in Dns.GetHostAddresses(pForm.PCset.current.clientaddress)) {
-						if (a.Equals(You.Address)) {
-							allow = true;
-							break;
+					// 解決できないクライアント名では誰も受け入れない
+					try {
+						foreach (IPAddress a in Dns.GetHostAddresses(pForm.PCset.current.clientaddress)) {
+							if (a.Equals(You.Address)) {
+								allow = true;
+								break;
+							}
 						}
+					}
+					catch (SocketException) {
 					}
 				}
 				if (allow) {
@@ -206,42 +211,48 @@ namespace mivoTro
 					pForm.Focuser_Close();
 					break;
 				case "COVEROPEN":
+					if (pForm.ctrl == null) { success = false; break; }
 					((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setCover", "2");
 					break;
 				case "COVERCLOSE":
+					if (pForm.ctrl == null) { success = false; break; }
 					((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setCover", "0");
 					break;
 				case "COVER": // カバー位置
-					if (pForm.ctrl.Slit < 0) {
+					if (pForm.ctrl == null || pForm.ctrl.Slit < 0) {
 						success = false;
 						break;
 					}
 					return_val = pForm.ctrl.Slit.ToString();
 					break;
 				case "ROTATORRIGHT":
+					if (pForm.ctrl == null) { success = false; break; }
 					pForm.ctrl.Rotator = Int32.Parse(((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setRotator", "2"));
 					break;
 				case "ROTATORLEFT":
+					if (pForm.ctrl == null) { success = false; break; }
 					pForm.ctrl.Rotator = Int32.Parse(((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setRotator", "0"));
 					break;
 				case "ROTATOR": // ローテーター位置
-					if (pForm.ctrl.Rotator < 0) {
+					if (pForm.ctrl == null || pForm.ctrl.Rotator < 0) {
 						success = false;
 						break;
 					}
 					return_val = pForm.ctrl.Rotator.ToString();
 					break;
 				case "FANON":
+					if (pForm.ctrl == null) { success = false; break; }
 					pForm.ctrl.Fan = true;
 					break;
 				case "FANOFF":
+					if (pForm.ctrl == null) { success = false; break; }
 					pForm.ctrl.Fan = false;
 					break;
 				case "FAN":
-					success = pForm.ctrl.Fan;
+					success = pForm.ctrl != null && pForm.ctrl.Fan;
 					break;
 				case "TEMPERATURE":
-					string temp = pForm.ctrl.Temperature;
+					string temp = (pForm.ctrl == null) ? "" : pForm.ctrl.Temperature;
 					if (temp == "") {
 						success = false;
 						break;

@@ -88,27 +88,74 @@ namespace mivoTro.Tests
 		}
 
 		[Fact]
-		public void RemoteAnswersKeepaliveUnknownAndScope11Cover()
+		public void MoveStoppedShortEndsAndTheNextIsTaken()
 		{
-			Focuser F = Open("ASCOM.SCOPE11.Focuser", 0);
+			Focuser F = Open("ASCOM.Simulator.Focuser", 0);
+			// The stopped move's failure message is closed as soon as it shows.
+			System.Windows.Forms.Timer close = new System.Windows.Forms.Timer { Interval = 100 };
+			close.Tick += (s, e) => { foreach (Form f in Application.OpenForms) if (f.Modal) { f.Close(); break; } };
+			close.Start();
+			Assert.Equal(0, F.ctrl.move_to(10000));
+			Assert.True(WaitFor(() => F.ctrl.setval.current_position > 0, 5000));
+			FocuserTests.Raise((Button)typeof(Controller).GetField("Stop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ctrl), "OnClick", EventArgs.Empty);
+			Assert.True(WaitFor(() => F.ctrl.move_to(500) == 0, 10000));
+			Assert.True(WaitFor(() => !F.ctrl.setval.moving && F.ctrl.setval.current_position == 500, 10000));
+			close.Dispose();
+			Close(F);
+		}
+
+		[Fact]
+		public void MoveAfterConnectionLossReconnectsOnTheWindowThread()
+		{
+			Focuser F = Open("ASCOM.Simulator.Focuser", 0);
+			F.ctrl.ASCOMdevice.Connected = false;
+			Control.CheckForIllegalCrossThreadCalls = true;
+			try
+			{
+				Assert.Equal(0, F.ctrl.move_to(1000));
+				Assert.True(WaitFor(() => !F.ctrl.setval.moving && F.ctrl.setval.current_position == 1000, 10000));
+				// and stays there: the reconnect sends it to no preset.
+				WaitFor(() => false, 1000);
+				Assert.Equal(1000, F.ctrl.setval.current_position);
+			}
+			finally
+			{
+				Control.CheckForIllegalCrossThreadCalls = false;
+			}
+			Close(F);
+		}
+
+		// Starts F's command server on a free port and connects a client; ask sends a command and
+		// returns the answer ("" once the server has closed the connection).
+		private static Remote Serve(Focuser F, TcpClient client, out Func<string, string> ask)
+		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			F.PCset.current.listenport = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			Remote remote = new Remote(F);
+			Assert.True(WaitFor(() => { try { client.Connect(IPAddress.Loopback, F.PCset.current.listenport); } catch (SocketException) { } return client.Connected; }, 5000));
+			NetworkStream s = client.GetStream();
+			s.ReadTimeout = 5000;
+			ask = (string command) =>
+			{
+				byte[] b = Encoding.ASCII.GetBytes(command);
+				s.Write(b, 0, b.Length);
+				b = new byte[256];
+				return Encoding.ASCII.GetString(b, 0, s.Read(b, 0, b.Length));
+			};
+			return remote;
+		}
+
+		[Fact]
+		public void RemoteAnswersKeepaliveUnknownAndScope11Cover()
+		{
+			Focuser F = Open("ASCOM.SCOPE11.Focuser", 0);
 			TcpClient client = new TcpClient();
+			Func<string, string> ask;
+			Remote remote = Serve(F, client, out ask);
 			try
 			{
-				Assert.True(WaitFor(() => { try { client.Connect(IPAddress.Loopback, F.PCset.current.listenport); } catch (SocketException) { } return client.Connected; }, 5000));
-				NetworkStream s = client.GetStream();
-				s.ReadTimeout = 5000;
-				Func<string, string> ask = (string command) =>
-				{
-					byte[] b = Encoding.ASCII.GetBytes(command);
-					s.Write(b, 0, b.Length);
-					b = new byte[256];
-					return Encoding.ASCII.GetString(b, 0, s.Read(b, 0, b.Length));
-				};
 				Assert.Equal("KEEPALIVE TRUE", ask("keepalive"));
 				Assert.Equal("FALSE FALSE", ask("FALSE"));
 				Assert.Equal("COVER TRUE 0", ask("COVER"));
@@ -118,6 +165,56 @@ namespace mivoTro.Tests
 				client.Close();
 				remote.abort();
 				Close(F);
+			}
+		}
+
+		[Fact]
+		public void RemoteAnswersDeviceCommandsFalseBeforeInitialize()
+		{
+			Focuser F = new Focuser();
+			F.Show();
+			TcpClient client = new TcpClient();
+			Func<string, string> ask;
+			Remote remote = Serve(F, client, out ask);
+			try
+			{
+				Assert.Equal("COVEROPEN FALSE", ask("COVEROPEN"));
+				Assert.Equal("TEMPERATURE FALSE", ask("TEMPERATURE"));
+			}
+			finally
+			{
+				client.Close();
+				remote.abort();
+				F.Dispose();
+			}
+		}
+
+		[Fact]
+		public void RemoteClosesClientWhoseNameDoesNotResolveAndTakesTheNext()
+		{
+			Focuser F = new Focuser();
+			F.Show();
+			// A name that does not resolve (and needs no name server to say so).
+			F.PCset.current.clientaddress = "observatory pc";
+			TcpClient client = new TcpClient(), next = new TcpClient();
+			Func<string, string> ask;
+			Remote remote = Serve(F, client, out ask);
+			try
+			{
+				byte[] b = new byte[16];
+				Assert.Equal(0, client.GetStream().Read(b, 0, b.Length));
+				F.PCset.current.clientaddress = "";
+				Assert.True(WaitFor(() => { try { next.Connect(IPAddress.Loopback, F.PCset.current.listenport); } catch (SocketException) { } return next.Connected; }, 5000));
+				next.GetStream().Write(Encoding.ASCII.GetBytes("KEEPALIVE"), 0, 9);
+				next.GetStream().ReadTimeout = 5000;
+				Assert.Equal(14, next.GetStream().Read(new byte[256], 0, 256));
+			}
+			finally
+			{
+				client.Close();
+				next.Close();
+				remote.abort();
+				F.Dispose();
 			}
 		}
 	}

@@ -43,8 +43,13 @@ namespace mivoTro.Tests
 			foreach (Trial t in F.samples.Values) if (t.Tposition == 12.0) T = t;
 			FocuserTests.Raise(T.Tpbox, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
 			Assert.True(F.dist.Visible);
-			Assert.Equal(" Position:12.000 whole data", F.dist.Text);
-			Assert.NotNull(((PictureBox)typeof(distribution).GetField("graphbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.dist)).Image);
+			Assert.Equal(F.LC.get_massage("度数分布") + " Position:12.000 whole data", F.dist.Text);
+			PictureBox graphbox = (PictureBox)typeof(distribution).GetField("graphbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.dist);
+			Assert.NotNull(graphbox.Image);
+			// Dragged too low: the window keeps its minimum height and the graph is drawn at it.
+			F.dist.ClientSize = new Size(F.dist.ClientSize.Width, 10);
+			Assert.Equal(100, F.dist.ClientSize.Height);
+			Assert.Equal(100, graphbox.Image.Height);
 			F.Dispose();
 		}
 

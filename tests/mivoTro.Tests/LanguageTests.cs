@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace mivoTro.Tests
@@ -17,6 +18,30 @@ namespace mivoTro.Tests
 				Assert.Equal("File", F.Menu.MenuItems[0].Text);
 				Assert.Equal("The controller is not connected.", F.LC.get_massage("コントローラが接続されていません。"));
 				Assert.Equal("未登録の文字列", F.LC.get_massage("未登録の文字列"));
+				F.Dispose();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = saved;
+			}
+		}
+
+		[Fact]
+		public void MenuWithSeparatorIsTranslatedPastIt()
+		{
+			CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+			try
+			{
+				Focuser F = new Focuser();
+				ToolStripMenuItem file = new ToolStripMenuItem("ファイル");
+				ToolStripMenuItem item = new ToolStripMenuItem("度数分布");
+				file.DropDownItems.AddRange(new ToolStripItem[] { new ToolStripSeparator(), item });
+				ContextMenuStrip menu = new ContextMenuStrip();
+				menu.Items.Add(file);
+				F.LC.convert2(menu.Items, true);
+				Assert.Equal("Histogram", item.Text);
+				menu.Dispose();
 				F.Dispose();
 			}
 			finally
