@@ -108,6 +108,10 @@ namespace mivoTro.Tests
 		public void MoveAfterConnectionLossReconnectsOnTheWindowThread()
 		{
 			Focuser F = Open("ASCOM.Simulator.Focuser", 0);
+			// On the Constants page, where the connect routine shows the driver ID.
+			Control id = (Control)typeof(Controller).GetField("driver_ID", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ctrl);
+			((TabControl)id.Parent.Parent).SelectedTab = (TabPage)id.Parent;
+			Assert.True(WaitFor(() => id.Visible, 5000));
 			F.ctrl.ASCOMdevice.Connected = false;
 			Control.CheckForIllegalCrossThreadCalls = true;
 			try
