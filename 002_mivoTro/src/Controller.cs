@@ -1798,7 +1798,7 @@ namespace mivoTro
 							throw e;
 						}
 						// A reconnect made by a move's thread leaves that move's target standing.
-						if (!setval.moving) firstdelay.Start();
+						if (move_thread == null || !move_thread.IsAlive) firstdelay.Start();
 					}
 				} else 
 				{
