@@ -92,9 +92,7 @@ namespace mivoTro.Tests
 		{
 			Focuser F = Open("ASCOM.Simulator.Focuser", 0);
 			// The stopped move's failure message is closed as soon as it shows.
-			System.Windows.Forms.Timer close = new System.Windows.Forms.Timer { Interval = 100 };
-			close.Tick += (s, e) => { foreach (Form f in Application.OpenForms) if (f.Modal) { f.Close(); break; } };
-			close.Start();
+			System.Windows.Forms.Timer close = FocuserTests.CloseMessages();
 			Assert.Equal(0, F.ctrl.move_to(10000));
 			Assert.True(WaitFor(() => F.ctrl.setval.current_position > 0, 5000));
 			FocuserTests.Raise((Button)typeof(Controller).GetField("Stop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ctrl), "OnClick", EventArgs.Empty);

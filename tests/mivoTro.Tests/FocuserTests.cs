@@ -54,6 +54,15 @@ namespace mivoTro.Tests
 			Directory.Delete(dir, true);
 		}
 
+		// Closes the program's own message boxes as soon as they show, until disposed.
+		internal static Timer CloseMessages()
+		{
+			Timer close = new Timer { Interval = 100 };
+			close.Tick += (s, e) => { foreach (Form f in Application.OpenForms) if (f.Modal) { f.Close(); break; } };
+			close.Start();
+			return close;
+		}
+
 		[Fact]
 		public void TextFileNamedPngGivesNull()
 		{
@@ -61,10 +70,7 @@ namespace mivoTro.Tests
 			File.WriteAllText(file, "not an image");
 			Focuser F = new Focuser();
 			F.Show();
-			// The program's own message box is closed as soon as it shows.
-			Timer close = new Timer { Interval = 100 };
-			close.Tick += (s, e) => { foreach (Form f in Application.OpenForms) if (f.Modal) { f.Close(); break; } };
-			close.Start();
+			Timer close = CloseMessages();
 			Assert.Null(F.getImage(file));
 			close.Dispose();
 			F.Dispose();
