@@ -46,6 +46,15 @@ namespace mivoTro.Tests
 			F.Dispose();
 		}
 
+		// A control of the electric focuser window, on its page as the user sees it.
+		private static T OnItsPage<T>(Focuser F, string name) where T : Control
+		{
+			T control = FocuserTests.Field<T>(F.ctrl, name);
+			((TabControl)control.Parent.Parent).SelectedTab = (TabPage)control.Parent;
+			Assert.True(WaitFor(() => control.Visible, 5000));
+			return control;
+		}
+
 		[Fact]
 		public void ConnectingMovesToPresetZeroAndMoveToReachesTarget()
 		{
@@ -74,10 +83,8 @@ namespace mivoTro.Tests
 		public void TempCompClickShowsTheDriversNewState()
 		{
 			Focuser F = Open("ASCOM.Simulator.Focuser", 0);
-			Button button = (Button)typeof(Controller).GetField("Tempcomp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ctrl);
 			// On the Constants page, as the user clicks it.
-			((TabControl)button.Parent.Parent).SelectedTab = (TabPage)button.Parent;
-			Assert.True(WaitFor(() => button.Visible, 5000));
+			Button button = OnItsPage<Button>(F, "Tempcomp");
 			FocuserTests.Raise(button, "OnClick", EventArgs.Empty);
 			Assert.True(F.ctrl.ASCOMdevice.TempComp);
 			Assert.Equal(Color.DarkRed, button.BackColor);
@@ -95,7 +102,7 @@ namespace mivoTro.Tests
 			System.Windows.Forms.Timer close = FocuserTests.CloseMessages();
 			Assert.Equal(0, F.ctrl.move_to(10000));
 			Assert.True(WaitFor(() => F.ctrl.setval.current_position > 0, 5000));
-			FocuserTests.Raise((Button)typeof(Controller).GetField("Stop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ctrl), "OnClick", EventArgs.Empty);
+			FocuserTests.Raise(FocuserTests.Field<Button>(F.ctrl, "Stop"), "OnClick", EventArgs.Empty);
 			Assert.True(WaitFor(() => F.ctrl.move_to(500) == 0, 10000));
 			Assert.True(WaitFor(() => !F.ctrl.setval.moving && F.ctrl.setval.current_position == 500, 10000));
 			close.Dispose();
@@ -107,9 +114,7 @@ namespace mivoTro.Tests
 		{
 			Focuser F = Open("ASCOM.Simulator.Focuser", 0);
 			// On the Constants page, where the connect routine shows the driver ID.
-			Control id = (Control)typeof(Controller).GetField("driver_ID", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.ctrl);
-			((TabControl)id.Parent.Parent).SelectedTab = (TabPage)id.Parent;
-			Assert.True(WaitFor(() => id.Visible, 5000));
+			OnItsPage<Control>(F, "driver_ID");
 			F.ctrl.ASCOMdevice.Connected = false;
 			Control.CheckForIllegalCrossThreadCalls = true;
 			try
@@ -136,17 +141,23 @@ namespace mivoTro.Tests
 			F.PCset.current.listenport = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			Remote remote = new Remote(F);
+			ask = Ask(F, client);
+			return remote;
+		}
+
+		// Connects client to F's command server and returns its ask.
+		private static Func<string, string> Ask(Focuser F, TcpClient client)
+		{
 			Assert.True(WaitFor(() => { try { client.Connect(IPAddress.Loopback, F.PCset.current.listenport); } catch (SocketException) { } return client.Connected; }, 5000));
 			NetworkStream s = client.GetStream();
 			s.ReadTimeout = 5000;
-			ask = (string command) =>
+			return (string command) =>
 			{
 				byte[] b = Encoding.ASCII.GetBytes(command);
 				s.Write(b, 0, b.Length);
 				b = new byte[256];
 				return Encoding.ASCII.GetString(b, 0, s.Read(b, 0, b.Length));
 			};
-			return remote;
 		}
 
 		[Fact]
@@ -206,10 +217,7 @@ namespace mivoTro.Tests
 				byte[] b = new byte[16];
 				Assert.Equal(0, client.GetStream().Read(b, 0, b.Length));
 				F.PCset.current.clientaddress = "";
-				Assert.True(WaitFor(() => { try { next.Connect(IPAddress.Loopback, F.PCset.current.listenport); } catch (SocketException) { } return next.Connected; }, 5000));
-				next.GetStream().Write(Encoding.ASCII.GetBytes("KEEPALIVE"), 0, 9);
-				next.GetStream().ReadTimeout = 5000;
-				Assert.Equal(14, next.GetStream().Read(new byte[256], 0, 256));
+				Assert.Equal("KEEPALIVE TRUE", Ask(F, next)("KEEPALIVE"));
 			}
 			finally
 			{

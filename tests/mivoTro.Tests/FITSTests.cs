@@ -10,11 +10,6 @@ namespace mivoTro.Tests
 {
 	public class FITSTests
 	{
-		private static int[] field(Focuser F, string name)
-		{
-			return (int[])typeof(Focuser).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
-		}
-
 		/// <summary>
 		/// A 16-bit FITS file with BZERO 32768; value(i) is the i-th stored pixel (stored as value - 32768).
 		/// </summary>
@@ -44,7 +39,7 @@ namespace mivoTro.Tests
 			FocuserTests.Raise(T.Tpbox, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
 			Assert.True(F.dist.Visible);
 			Assert.Equal(F.LC.get_massage("度数分布") + " Position:12.000 whole data", F.dist.Text);
-			PictureBox graphbox = (PictureBox)typeof(distribution).GetField("graphbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F.dist);
+			PictureBox graphbox = FocuserTests.Field<PictureBox>(F.dist, "graphbox");
 			Assert.NotNull(graphbox.Image);
 			// Dragged too low: the window keeps its minimum height and the graph is drawn at it.
 			F.dist.ClientSize = new Size(F.dist.ClientSize.Width, 10);
@@ -66,10 +61,10 @@ namespace mivoTro.Tests
 			Assert.Equal(new Size(4, 3), B.Size);
 			Assert.Equal(255, B.GetPixel(3, 0).R);
 			Assert.Equal(0, B.GetPixel(0, 2).R);
-			int[] dosuu = field(F, "dosuu");
+			int[] dosuu = FocuserTests.Field<int[]>(F, "dosuu");
 			Assert.Equal(12, dosuu.Length);
 			Assert.All(dosuu, n => Assert.Equal(1, n));
-			Assert.Equal(new[] { 1011, 1000 }, new[] { field(F, "maxmin")[0], field(F, "maxmin")[1] });
+			Assert.Equal(new[] { 1011, 1000 }, new[] { FocuserTests.Field<int[]>(F, "maxmin")[0], FocuserTests.Field<int[]>(F, "maxmin")[1] });
 			F.Dispose();
 			File.Delete(file);
 		}

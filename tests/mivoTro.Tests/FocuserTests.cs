@@ -30,9 +30,10 @@ namespace mivoTro.Tests
 			typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
 		}
 
-		private static Point Scope(Focuser F)
+		// A private field of a window of the program.
+		internal static T Field<T>(object owner, string name)
 		{
-			return (Point)typeof(Focuser).GetField("pc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
+			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
 		[Fact]
@@ -46,10 +47,10 @@ namespace mivoTro.Tests
 			PictureBox box = F.originalpicture;
 			// Dragged to three quarters of the display width: beyond it in image pixels.
 			Raise(box, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, box.Width * 3 / 4, box.Height / 2, 0));
-			Point before = Scope(F);
+			Point before = Field<Point>(F, "pc");
 			Assert.True(before.X > box.Width);
 			Raise(F, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Right));
-			Assert.Equal(new Point(before.X + 1, before.Y), Scope(F));
+			Assert.Equal(new Point(before.X + 1, before.Y), Field<Point>(F, "pc"));
 			F.Dispose();
 			Directory.Delete(dir, true);
 		}
@@ -75,11 +76,6 @@ namespace mivoTro.Tests
 			close.Dispose();
 			F.Dispose();
 			File.Delete(file);
-		}
-
-		private static T Field<T>(Focuser F, string name)
-		{
-			return (T)typeof(Focuser).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F);
 		}
 
 		/// <summary>
