@@ -215,7 +215,7 @@ namespace mivoTro
 		private void InitializeComponent()
 		{
 			components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager a = new System.ComponentModel.ComponentResourceManager(typeof(Controller));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Controller));
 			this.LCDtimer = new System.Windows.Forms.Timer(this.components);
 			this.Stop = new System.Windows.Forms.Button();
 			this.tabControl1 = new System.Windows.Forms.TabControl();
@@ -360,7 +360,7 @@ namespace mivoTro
 			// Preset
 			// 
 			this.Preset.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(220)))), ((int)(((byte)(210)))));
-			this.Preset.BackgroundImage = ((System.Drawing.Image)(a.GetObject("Preset.BackgroundImage")));
+			this.Preset.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("Preset.BackgroundImage")));
 			this.Preset.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.Preset.Controls.Add(this.updownBox);
 			this.Preset.Controls.Add(this.presetgroup);
@@ -761,7 +761,7 @@ namespace mivoTro
 			// AutoSample
 			// 
 			this.AutoSample.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(220)))), ((int)(((byte)(220)))), ((int)(((byte)(210)))));
-			this.AutoSample.BackgroundImage = ((System.Drawing.Image)(a.GetObject("AutoSample.BackgroundImage")));
+			this.AutoSample.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("AutoSample.BackgroundImage")));
 			this.AutoSample.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.AutoSample.Controls.Add(this.autofocus);
 			this.AutoSample.Controls.Add(this.Stride);
@@ -1127,7 +1127,7 @@ namespace mivoTro
 			// Setting
 			// 
 			this.Setting.BackColor = System.Drawing.Color.Transparent;
-			this.Setting.BackgroundImage = ((System.Drawing.Image)(a.GetObject("Setting.BackgroundImage")));
+			this.Setting.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("Setting.BackgroundImage")));
 			this.Setting.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.Setting.Controls.Add(this.Relative);
 			this.Setting.Controls.Add(this.step_warning);
@@ -1215,7 +1215,7 @@ namespace mivoTro
 			// pictureBox1
 			// 
 			this.pictureBox1.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-			this.pictureBox1.Image = ((System.Drawing.Image)(a.GetObject("pictureBox1.Image")));
+			this.pictureBox1.Image = ((System.Drawing.Image)(resources.GetObject("pictureBox1.Image")));
 			this.pictureBox1.Location = new System.Drawing.Point(13, 142);
 			this.pictureBox1.Name = "pictureBox1";
 			this.pictureBox1.Size = new System.Drawing.Size(52, 60);
@@ -2027,7 +2027,7 @@ namespace mivoTro
 					if (CWpush)  CWpush  = false;
 					if (CCWpush) CCWpush = false;
 	
-					if ( (int)pForm.LC.MessageBox_Show("機構によっては、失敗する可能性があります。続行しますか？",this.Text, MessageBoxButtons.YesNo)== (int) DialogResult.No ) return 0;
+					if ( pForm.LC.MessageBox_Show("機構によっては、失敗する可能性があります。続行しますか？",this.Text, MessageBoxButtons.YesNo)== DialogResult.No ) return 0;
 				}
 			}
 
@@ -2133,7 +2133,7 @@ namespace mivoTro
 			count--;
 			for (int i=0; i< Multe; i++)
 			{
-				Thread.Sleep(100);
+				Thread.Sleep(Delay);
 				// current_position is refreshed only by get_data2, which runs on the UI watchdog
 				// timer. This loop therefore depends on that timer continuing to tick while it
 				// waits.
@@ -2352,7 +2352,7 @@ namespace mivoTro
 			priv_position=setval.current_position;
 			while ( ASCOMdevice_IsMoving)
 			{
-				Thread.Sleep(100);
+				Thread.Sleep(Delay);
 				get_data2();
 				if (priv_position == setval.current_position) count+=1; else { count =0; priv_position = setval.current_position; }
 				if (count >=5) break;
@@ -2558,12 +2558,12 @@ namespace mivoTro
 
 				if (SampleStart.BackColor != System.Drawing.Color.DarkRed)
 				{
-					int     e = setval.current_position + dist/2;
+					int     start = setval.current_position + dist/2;
 					int     t = setval.current_position - dist/2;
 
 					if (!pForm.PCset.current.approach)
 					{
-						e = setval.current_position - dist/2;
+						start = setval.current_position - dist/2;
 						t = setval.current_position + dist/2;
 					}
 
@@ -2572,13 +2572,13 @@ namespace mivoTro
 
 					// Integer division drops any partial stride, and the terminal point is moved
 					// to match.
-					int np = (e - t) / s ; 
-					t = e - s * np;
+					int np = (start - t) / s ; 
+					t = start - s * np;
 
-					if (e > (setval.span - margin()) ) 
+					if (start > (setval.span - margin()) ) 
 					{
 						start_point.BackColor = System.Drawing.Color.LightCoral;
-						e = setval.span - margin();
+						start = setval.span - margin();
 					}
 					else start_point.BackColor = System.Drawing.Color.Gainsboro;
 				
@@ -2589,7 +2589,7 @@ namespace mivoTro
 					}
 					else terminal_point.BackColor = System.Drawing.Color.Gainsboro;
 
-					start_point.Text = step2position(e).ToString("##0.000");
+					start_point.Text = step2position(start).ToString("##0.000");
 					terminal_point.Text = step2position(t).ToString("##0.000");
 					NOofSample.Text = (np+1).ToString();
 				}
@@ -2774,7 +2774,7 @@ namespace mivoTro
 				 pForm.PCset.current.focuser  = driver_ID.Text;
 				 // The backstep is converted from the millimetre control into steps, truncating
 				 // toward zero.
-				 pForm.PCset.current.backstep = (int)((double)(double)BackStep.Value/mmpp);
+				 pForm.PCset.current.backstep = (int)((double)BackStep.Value/mmpp);
 
 				 Setting_ini();
 			 }
@@ -2787,7 +2787,7 @@ namespace mivoTro
 
 		private void Stride_ValueChanged(object sender, System.EventArgs e)
 		{
-			if (pForm.PCset.current.step_size == (double)(double)Stride.Value) return;
+			if (pForm.PCset.current.step_size == (double)Stride.Value) return;
 			pForm.PCset.current.step_size= (double)Stride.Value;
 		}
 
@@ -2837,7 +2837,7 @@ namespace mivoTro
 
 			// The best-focus position from the graph, or test_P in test mode, must fall between 0
 			// and span minus margin.
-			int d = position2step((double)v);
+			int d = position2step(v);
 
 			if (d<0 || (setval.span - margin()) < d)
 			{
