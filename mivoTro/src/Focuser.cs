@@ -745,7 +745,7 @@ public class Focuser : System.Windows.Forms.Form
 	{
 		string	question;
 
-		question = LC.current_language != "ja"
+		question = LC.current_language != Language.key
 			? LC.get_massage("を終了しますか？") + " " + this.Text + "?"
 			: this.Text + " " + LC.get_massage("を終了しますか？");
 		if (MessageBox.Show(question, this.Text, MessageBoxButtons.YesNo) == DialogResult.Yes)
@@ -2897,20 +2897,20 @@ public class Focuser : System.Windows.Forms.Form
 
 	internal Color get_defcolor()
 	{
-		return Color.FromArgb((int)PCset.current.scopecolor[0], (int)PCset.current.scopecolor[1],
-			(int)PCset.current.scopecolor[2]);
+		return Color.FromArgb(PCset.current.scopecolor[0], PCset.current.scopecolor[1],
+			PCset.current.scopecolor[2]);
 	}
 
 	internal Color get_defcolor2()
 	{
-		return Color.FromArgb((int)PCset.current.autocolor[0], (int)PCset.current.autocolor[1],
-			(int)PCset.current.autocolor[2]);
+		return Color.FromArgb(PCset.current.autocolor[0], PCset.current.autocolor[1],
+			PCset.current.autocolor[2]);
 	}
 
 	private Color get_backgroundcolor()
 	{
-		return Color.FromArgb((int)PCset.current.backgroundcolor[0], (int)PCset.current.backgroundcolor[1],
-			(int)PCset.current.backgroundcolor[2]);
+		return Color.FromArgb(PCset.current.backgroundcolor[0], PCset.current.backgroundcolor[1],
+			PCset.current.backgroundcolor[2]);
 	}
 
 	private void setting_menu_control_Click(object sender, System.EventArgs e)
