@@ -57,9 +57,9 @@ namespace mivoTro{
 					Type[] ts = assembly.GetTypes();
 					foreach (Type t in ts) {
 						if (t.GetInterface("IUtilities") != null){
-							Methods[0] = t.GetMethod("Choose");
-							Methods[1] = t.GetMethod("Dispose");
-							Propertys[0] = t.GetProperty("DeviceType");
+							Methods[(int)method.Choose] = t.GetMethod("Choose");
+							Methods[(int)method.Dispose] = t.GetMethod("Dispose");
+							Propertys[(int)property.DeviceType] = t.GetProperty("DeviceType");
 							constructor = t.GetConstructor(new Type[] { });
 							instance = constructor.Invoke(new object[] { });
 							if (instance != null) {
