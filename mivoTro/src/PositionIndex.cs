@@ -170,17 +170,17 @@ namespace mivoTro
 			if(p+2>=b.Length){
 				return 0;
 			}
-			int dileCount=get_int(b,p,2,intel);
-			for (int i=0;i<dileCount;i++){
+			int entryCount=get_int(b,p,2,intel);
+			for (int i=0;i<entryCount;i++){
 				// Each IFD entry is 12 bytes: tag, type, count, value or offset.
-				int dileposition=p+2+i*12;
-				if(dileposition+12>=b.Length){
+				int entryposition=p+2+i*12;
+				if(entryposition+12>=b.Length){
 					break;
 				}
-				int tag = get_int(b,dileposition,2,intel);
-				int type= get_int(b,dileposition+2,2,intel);
-				int count= get_int(b,dileposition+4,4,intel);
-				int value= get_int(b,dileposition+8,4,intel);
+				int tag = get_int(b,entryposition,2,intel);
+				int type= get_int(b,entryposition+2,2,intel);
+				int count= get_int(b,entryposition+4,4,intel);
+				int value= get_int(b,entryposition+8,4,intel);
 				if(tag==0x8769 && type==4){
 					if(start+value+12<b.Length){
 						IFDloop(b,start+value,ref D ,ref comment,start,intel);
@@ -218,7 +218,7 @@ namespace mivoTro
 				}
 			}
 			// The next-IFD offset follows the last 12-byte entry.
-			return get_int(b,p+2+12*dileCount,4,intel);
+			return get_int(b,p+2+12*entryCount,4,intel);
 		}
 
 		/// <summary>

@@ -212,11 +212,11 @@ namespace mivoTro
 					break;
 				case "COVEROPEN":
 					if (pForm.ctrl == null) { success = false; break; }
-					((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setCover", "2");
+					pForm.ctrl.ASCOMdevice.Action("setCover", "2");
 					break;
 				case "COVERCLOSE":
 					if (pForm.ctrl == null) { success = false; break; }
-					((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setCover", "0");
+					pForm.ctrl.ASCOMdevice.Action("setCover", "0");
 					break;
 				case "COVER": // カバー位置
 					if (pForm.ctrl == null || pForm.ctrl.Slit < 0) {
@@ -227,11 +227,11 @@ namespace mivoTro
 					break;
 				case "ROTATORRIGHT":
 					if (pForm.ctrl == null) { success = false; break; }
-					pForm.ctrl.Rotator = Int32.Parse(((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setRotator", "2"));
+					pForm.ctrl.Rotator = Int32.Parse(pForm.ctrl.ASCOMdevice.Action("setRotator", "2"));
 					break;
 				case "ROTATORLEFT":
 					if (pForm.ctrl == null) { success = false; break; }
-					pForm.ctrl.Rotator = Int32.Parse(((AscomDriver)pForm.ctrl.ASCOMdevice).Action("setRotator", "0"));
+					pForm.ctrl.Rotator = Int32.Parse(pForm.ctrl.ASCOMdevice.Action("setRotator", "0"));
 					break;
 				case "ROTATOR": // ローテーター位置
 					if (pForm.ctrl == null || pForm.ctrl.Rotator < 0) {

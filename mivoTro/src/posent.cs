@@ -41,9 +41,9 @@ namespace mivoTro
 			this.pForm=pForm;
 			pos.Value = (decimal)inival;
 			if (pForm.ctrl != null) {
-				settings SettigPower = pForm.ctrl.setval;
-				if (pForm.ctrl!= null && SettigPower.is_org)
-					pos.Value = (decimal)SettigPower.Dcurrent_position;
+				settings setval = pForm.ctrl.setval;
+				if (pForm.ctrl!= null && setval.is_org)
+					pos.Value = (decimal)setval.Dcurrent_position;
 			}
 			change_the_world();
 		}
