@@ -213,8 +213,7 @@ namespace mivoTro
 						source.Y += point.Y - hh;
 					}
 				}
-				int[] a = get_focussize(sampleImage,source,setting,out stat);
-				sizes[n] = a;
+				sizes[n] = get_focussize(sampleImage,source,setting,out stat);
 			}
 			g.Dispose();
 			return sizes;
@@ -229,38 +228,35 @@ namespace mivoTro
 			sample_data si;
 			//
 			double[,] data = new double[count,2];
-			double sarea,iarea,xx,xy,x,y,err;
+			double minerr,iarea,xx,xy,x,y,err;
 			for(int index=0;index < scopes.Length;index ++){
-				sarea = double.MaxValue;
+				minerr = double.MaxValue;
 				for(int level=0; level < 9;level ++){
-					// After the loop, minpos and minarea hold the largest position and area, and
-					// maxpos and maxarea hold the smallest. The names are the reverse of what they
-					// keep, so keep that in mind when editing the comparisons below.
-					double minpos = double.MinValue, maxpos = double.MaxValue;
-					int minarea = int.MinValue, maxarea = int.MaxValue;
+					double maxpos = double.MinValue, minpos = double.MaxValue;
+					int maxarea = int.MinValue, minarea = int.MaxValue;
 					for(int p=0;p<count;p++){
 						si = sample(p,index);
 						int[] a = si.measuresize;
 						data[p,0] = si.position;
 						data[p,1] = a[level];
-						if(minpos < si.position){
-							minpos = si.position;
-						}
-						if(maxpos > si.position){
+						if(maxpos < si.position){
 							maxpos = si.position;
 						}
-						if(minarea < a[level]){
-							minarea = a[level];
+						if(minpos > si.position){
+							minpos = si.position;
 						}
-						if(maxarea > a[level]){
+						if(maxarea < a[level]){
 							maxarea = a[level];
+						}
+						if(minarea > a[level]){
+							minarea = a[level];
 						}
 					}
 					err = double.MaxValue;
 					// A fit needs at least two distinct positions and two distinct areas.
 					// Otherwise err stays MaxValue and this level can never become the optimal
 					// one.
-					if(minpos != maxpos && minarea != maxarea){
+					if(maxpos != minpos && maxarea != minarea){
 						Dai1math.GLS(data, out xx,out xy, out iarea);
 						if(xx != 0){
 							if(xy != 0 || iarea != 0){
@@ -276,8 +272,8 @@ namespace mivoTro
 									err += diff * diff;
 								}
 								double ofst = 0;//looseness
-								if(xx > 0 && maxpos - ofst <= scopes[index].focus[level] && scopes[index].focus[level] <= minpos + ofst){
-									err = Math.Sqrt(err) / (count * ((maxarea != minarea)?minarea - maxarea:1));
+								if(xx > 0 && minpos - ofst <= scopes[index].focus[level] && scopes[index].focus[level] <= maxpos + ofst){
+									err = Math.Sqrt(err) / (count * ((minarea != maxarea)?maxarea - minarea:1));
 								}else{
 									err = double.MaxValue;
 								}
@@ -286,8 +282,8 @@ namespace mivoTro
 					}
 					// The level with the smallest error wins, and its error is stored in fiterr.
 					// If no level fits, optimallevel keeps its initial value.
-					if(sarea > err){
-						sarea = err;
+					if(minerr > err){
+						minerr = err;
 						optimallevel[index] = level;
 						fiterr[index] = err;
 					}
@@ -302,7 +298,7 @@ namespace mivoTro
 		/// </summary>
 		internal static int[] get_focussize(Bitmap sampleImage,Rectangle area,PCsettings setting,out int[] stat){
 			stat = new int[9];
-			int[] sta = new int[9];
+			int[] counts = new int[9];
 			if(area.X < 0){
 				area.X = 0;
 			}
@@ -361,7 +357,7 @@ namespace mivoTro
 							stat[i] = (100 - (i + 1) * 10) * (max - min) / 100 + min;
 							for(int j=0;j<lum.Length;j++){
 								if(lum[j] <= stat[i]){
-									sta[i] ++;
+									counts[i] ++;
 								}
 							}
 						}
@@ -372,7 +368,7 @@ namespace mivoTro
 							stat[i] = (i + 1) * 10 * (max - min) / 100 + min;
 							for(int j=0;j<lum.Length;j++){
 								if(lum[j] >= stat[i]){
-									sta[i] ++;
+									counts[i] ++;
 								}
 							}
 						}
@@ -386,7 +382,7 @@ namespace mivoTro
 				if(bmpData != null)
 					sampleImage.UnlockBits(bmpData);
 			}
-			return sta;
+			return counts;
 		}
 		
 		/// <summary>
@@ -507,8 +503,8 @@ namespace mivoTro
 			double border = 0;
 			double sum1 = 0;
 			int sum3;
-			int darkpoint = Int32.MinValue;
-			int brightpoint = Int32.MaxValue;
+			int brightpoint = Int32.MinValue;
+			int darkpoint = Int32.MaxValue;
 			int[] lum = new int[Width * Height];
 			unsafe
 			{
@@ -520,13 +516,11 @@ namespace mivoTro
 						{
 							int n = bmpData.Stride * y + step * x;
 							sum3 = pnt[n] + pnt[n + 1] + pnt[n + 2];
-							// darkpoint collects the largest sum and brightpoint the smallest,
-							// which is the reverse of the names. The tests below depend on this.
-							if(sum3 > darkpoint){
-								darkpoint = sum3;
-							}
-							if(sum3 < brightpoint){
+							if(sum3 > brightpoint){
 								brightpoint = sum3;
+							}
+							if(sum3 < darkpoint){
+								darkpoint = sum3;
 							}
 							lum[Width * y + x] = sum3;
 						}
@@ -538,26 +532,26 @@ namespace mivoTro
 			if(setting.darkpoint){
 				// senselevel is per channel, so it is multiplied by 3 to compare with
 				// three-channel sums. A region without enough contrast returns (-1,-1).
-				if(brightpoint > senselevel * 3){
+				if(darkpoint > senselevel * 3){
 					Tbitmap.UnlockBits(bmpData);
 					bmpData = null;
 					return new Point(-1,-1);
 				}
 				// border is a fraction of the range above the minimum. For example, range 0..600
 				// with darklevel 0.2 gives 120.
-				border = (darkpoint - brightpoint) * setting.darklevel + brightpoint;
+				border = (brightpoint - darkpoint) * setting.darklevel + darkpoint;
 			}else{
-				if(darkpoint < senselevel * 3){
+				if(brightpoint < senselevel * 3){
 					Tbitmap.UnlockBits(bmpData);
 					bmpData = null;
 					return new Point(-1,-1);
 				}
-				border = (darkpoint - brightpoint) * setting.brightlevel + brightpoint;
+				border = (brightpoint - darkpoint) * setting.brightlevel + darkpoint;
 			}
 			int sum2;
 			if(usebrightest){
-				darkpoint = Int32.MinValue;
-				brightpoint = Int32.MaxValue;
+				brightpoint = Int32.MinValue;
+				darkpoint = Int32.MaxValue;
 				for(int y = 0; y < Height; y++)
 				{
 					for(int x = 0; x < Width; x++)
@@ -571,12 +565,12 @@ namespace mivoTro
 						sum3 = lum[Width * y1 + x1] + lum[Width * y + x1] + lum[Width * y2 + x1]
 							+ lum[Width * y1 + x] + lum[Width * y + x] + lum[Width * y2 + x]
 							+ lum[Width * y1 + x2] + lum[Width * y + x2] + lum[Width * y2 + x2];
-						if(sum3 > darkpoint){
-							darkpoint = sum3;
+						if(sum3 > brightpoint){
+							brightpoint = sum3;
 							brightest = new Point(x,y);
 						}
-						if(sum3 < brightpoint){
-							brightpoint = sum3;
+						if(sum3 < darkpoint){
+							darkpoint = sum3;
 							darkest = new Point(x,y);
 						}
 					}
@@ -602,11 +596,11 @@ namespace mivoTro
 					if(setting.darkpoint){
 						if(sum2 < border){
 							// Luminance is inverted so that darker pixels weigh more in dark mode.
-							fchk = (double)(255 * 3 - sum2) * (double)sensitization;
+							fchk = (double)(255 * 3 - sum2) * sensitization;
 						}
 					}else{
 						if(sum2 > border){
-							fchk = (double)sum2 * (double)sensitization;
+							fchk = (double)sum2 * sensitization;
 						}
 					}
 					if(fchk > 0){
@@ -645,7 +639,7 @@ namespace mivoTro
 				double ratio;
 				try{
 					Size TSize = template.Size;
-					ratio = (double)TSize.Width / (double)TSize.Height;;
+					ratio = (double)TSize.Width / (double)TSize.Height;
 				}catch{
 					return;
 				}
@@ -665,7 +659,7 @@ namespace mivoTro
 				DrawScope(true);
 				// The handler is detached while ClientSize is set, so the change does not re-enter
 				// this method.
-				if(nowsize != formsize && (int)this.WindowState == (int)FormWindowState.Normal){
+				if(nowsize != formsize && this.WindowState == FormWindowState.Normal){
 					this.Resize -= new System.EventHandler(this.analysis_Resize);
 					this.ClientSize = formsize;
 					this.Resize += new System.EventHandler(this.analysis_Resize);
@@ -854,7 +848,7 @@ namespace mivoTro
 					int[] sample;
 					Stream stm = new FileStream(file, FileMode.Create);
 					StreamWriter dest;
-					if(pForm.LC.current_language != "ja"){
+					if(pForm.LC.current_language != Language.key){
 						dest = new StreamWriter(stm, Encoding.ASCII);
 						dest.WriteLine("\"sample\",\"Xaxis\",\"Yaxis\",\"imageID\",\"position\",\"10%area\",\"20%area\",\"30%area\",\"40%area\",\"50%area\",\"60%area\",\"70%area\",\"80%area\",\"90%area\",\"10%focus\",\"20%focus\",\"30%focus\",\"40%focus\",\"50%focus\",\"60%focus\",\"70%focus\",\"80%focus\",\"90%focus\",\"optimal level\",\"fit error\"");
 					}else{

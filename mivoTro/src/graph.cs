@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Dialog =System.Windows.Forms;
 using System.Data;
 
 namespace mivoTro
@@ -313,7 +312,7 @@ namespace mivoTro
 						row[0]=d.Tposition;
 						row[1]=c;row[2]=d.Tfsize[c];
 						row[3]=Double.MinValue;
-						row[4]=(int)0;
+						row[4]=0;
 						DATA.Rows.Add(row);
 						if(XX_max<d.Tposition){XX_max=d.Tposition;}
 						if(XX_min>d.Tposition){XX_min=d.Tposition;}
@@ -344,7 +343,7 @@ namespace mivoTro
 								row[0]=simg.position;
 								row[1]=c;row[2]=sample[c];
 								row[3]=Double.MinValue;
-								row[4]=(int)0;
+								row[4]=0;
 								DATA.Rows.Add(row);
 								if(XX_max<simg.position){XX_max=simg.position;}
 								if(XX_min>simg.position){XX_min=simg.position;}
@@ -361,7 +360,7 @@ namespace mivoTro
 				int r;string key;
 				// Number of sample rounds: total finder samples divided by the number of scopes.
 				r=pForm.finder.Samples.Count/pForm.finder.SampleScope.Length;
-				for(int i=((int)(0));i<r;i++){
+				for(int i=0;i<r;i++){
 					key=i+"-"+(index-1000);
 					if(pForm.finder.Samples.Contains(key)){
 						sample_data m=(sample_data)pForm.finder.Samples[key];
@@ -371,7 +370,7 @@ namespace mivoTro
 							row[1]=k;
 							row[2]=m.measuresize[k];
 							row[3]=double.MinValue;
-							row[4]=(int)0;
+							row[4]=0;
 							DATA.Rows.Add(row);
 							if(XX_max<m.position){XX_max=m.position;}
 							if(XX_min>m.position){XX_min=m.position;}
@@ -410,7 +409,7 @@ namespace mivoTro
 							double e=val[yy,1]-y;
 							error+=e*e;
 							DataRowView dvr=dataview[yy];
-							dvr.BeginEdit();dvr[3]=(double)y;dvr.EndEdit();
+							dvr.BeginEdit();dvr[3]=y;dvr.EndEdit();
 						}
 						double x_adjust=0.0;
 						// The vertex of y = a·x² + b·x + c lies at x = -b/(2a); e.g. a=2, b=-8
@@ -432,7 +431,7 @@ namespace mivoTro
 						}
 						for(int yy=0;yy<dataview.Count;yy++){
 							DataRowView dvr=dataview[yy];
-							dvr.BeginEdit();dvr[4]=(double)error;dvr.EndEdit();
+							dvr.BeginEdit();dvr[4]=error;dvr.EndEdit();
 						}
 						// With persent below zero the curve used for the focus marker follows the
 						// lowest-error level; otherwise only the level equal to persent sets it
@@ -565,7 +564,7 @@ namespace mivoTro
 			pForm.samples_inuse.ReleaseMutex();
 
 			//タイトル文字列生成
-			string LF=massage2+((int)((use_level+1)*10))+"%";
+			string LF=massage2+((use_level+1)*10)+"%";
 			if(index<0){
 				if(0<=persent && persent<9){
 					this.Text=massage+LF;
@@ -588,7 +587,7 @@ namespace mivoTro
 			// The previous bitmap is disposed before a new one replaces it, since each redraw
 			// allocates a full-size bitmap.
 			if(Gbitmap!=null){Gbitmap.Dispose();}
-			this.Gbitmap=( Bitmap )( new Bitmap(x_max,y_max) );
+			this.Gbitmap=new Bitmap(x_max,y_max);
 			Graphics gtx=Graphics.FromImage(this.Gbitmap);
 			gtx.Clear(this.BackColor);
 
@@ -654,8 +653,8 @@ namespace mivoTro
 				stf.FormatFlags=StringFormatFlags.DirectionVertical;
 				font.Dispose();font=new Font("Arial",Y_o/2f);
 				bool err_draw=false;
-				int loop_start=(all?(int)(0):(int)(use_level));
-				int loop_max=(all?(int)(9):(int)(use_level+1));
+				int loop_start=(all?0:use_level);
+				int loop_max=(all?9:use_level+1);
 				for(int level=loop_start;level<loop_max;level++){
 					Point np=new Point(int.MinValue,int.MinValue);
 					Point cp=new Point();
@@ -720,7 +719,7 @@ namespace mivoTro
 					}
 				}
 			}
-			graphbox.Image=(Image)Gbitmap;
+			graphbox.Image=Gbitmap;
 			gtx.Dispose();
 			pen_wh.Dispose();pen_share.Dispose();pen_guest.Dispose();pen_sekai.Dispose();br_wh.Dispose();font.Dispose();stf.Dispose();
 			// Only the shared-sample graph marks the nearest sample image.
@@ -779,7 +778,7 @@ namespace mivoTro
 				case "CMall":draw_graph(false,9,auto);break; 
 			}
 		}
-		private void graphbox_MouseClick(object sender, Dialog.MouseEventArgs e)
+		private void graphbox_MouseClick(object sender, MouseEventArgs e)
 		{
 			if(e.Button==MouseButtons.Right){
 				contextMenu.Show(graphbox,e.Location);
